@@ -1,0 +1,22 @@
+using Eto.Drawing;
+using Eto.Forms;
+
+namespace FTPRushDesktop.Controls
+{
+    /// <summary>
+    /// Label followed by a divider to its right, vertically centred on the text.
+    /// </summary>
+    class LabelLine : Panel
+    {
+        public LabelLine(string text)
+        {
+            Label label = new Label { Text = text };
+            Drawable l = new Drawable { Height = 1, BackgroundColor = Colors.DarkGray };
+            Drawable l2 = new Drawable { Height = 1, BackgroundColor = SystemColors.ControlBackground };
+            // A dark one-pixel line over a line in the control background colour, making a
+            // two-pixel divider.
+            StackLayout sl2 = new StackLayout { Spacing = 0, Padding = 0, Items = { l, l2 }, VerticalContentAlignment = VerticalAlignment.Center };
+            Content = new StackLayout { Spacing = 1, Orientation = Orientation.Horizontal, VerticalContentAlignment = VerticalAlignment.Center, Items = { label, sl2 } };
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Eto.Drawing;
+using Eto.Forms;
+using System.ComponentModel;
+using FTPRushCore;
+
+namespace FTPRushDesktop
+{
+    public class RushApplication:Application
+    {
+        public RushApplication(string platform):base(platform)
+        {            
+        }
+
+        /// <summary>
+        /// The core is shut down after the base handler runs, even if e.Cancel was set.
+        /// </summary>
+        protected override void OnTerminating(CancelEventArgs e)
+        {
+            base.OnTerminating(e);
+            Rush.Uninitialize();
+        }
+    }
+}
