@@ -1,0 +1,7 @@
+namespace FTPRushCore
+{
+    public static class Rush
+    {
+        public static string Hello() => "hi";
+    }
+}
