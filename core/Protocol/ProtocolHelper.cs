@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using FTPRushCore.Models;
+using FTPRushCore.Protocol.FTP;
+
+namespace FTPRushCore.Protocol
+{
+    /// <summary>
+    /// Drop-down values: FTPEnryptMode is cast from the encryption drop-down's index.
+    /// </summary>
+    public enum FTPEnryptMode
+    {
+        None = 0,
+        Implicit = 1,
+        Explicit = 2
+    }
+
+    public static class ProtocolHelper
+    {
+        /// <summary>
+        /// The protocols the core serves, in drop-down order, with their descriptions.
+        /// </summary>
+        private static readonly Dictionary<ServerProtocol, string> Descriptions = new Dictionary<ServerProtocol, string>
+        {
+            { ServerProtocol.FTP, "FTP" },
+            { ServerProtocol.SFTP, "SFTP" },
+            { ServerProtocol.WebDAV, "WebDAV" },
+            { ServerProtocol.OwnCloud, "OwnCloud" },
+            { ServerProtocol.AmazonS3, "Amazon S3" },
+        };
+
+        public static IEnumerable<string> GetDescriptions()
+        {
+            return Descriptions.Values;
+        }
+
+        public static ServerProtocol GetProtocolFromDescription(string description)
+        {
+            return Descriptions.FirstOrDefault(d => d.Value == description).Key;
+        }
+
+        public static string GetProtocolDescription(ServerProtocol protocol)
+        {
+            return Descriptions.TryGetValue(protocol, out var description) ? description : protocol.ToString();
+        }
+
+        /// <summary>
+        /// A new, unconnected client for the server; Server.Local gives the local disk.
+        /// </summary>
+        public static IClient CreateClient(Server server)
+        {
+            switch (server.Protocol)
+            {
+                case ServerProtocol.Local:
+                    return new LocalClient();
+                case ServerProtocol.FTP:
+                    return new FTPService(server);
+                default:
+                    throw new NotSupportedException(GetProtocolDescription(server.Protocol));
+            }
+        }
+    }
+}
