@@ -7,7 +7,6 @@ using Xunit;
 
 namespace FTPRush.Tests
 {
-    [Collection("settings")]
     public class CoreBaseTests
     {
         private static string SettingFile => Rush.FileHelper.GetSettingFolder() + "setting.json";

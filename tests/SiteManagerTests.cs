@@ -5,7 +5,6 @@ using Xunit;
 
 namespace FTPRush.Tests
 {
-    [Collection("settings")]
     public class SiteManagerTests
     {
         private static SiteItem AddSite(string folder, string name, Server server)

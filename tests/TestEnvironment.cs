@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 
+// The core keeps global state (settings, the transfer queue), so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Method, Inherited = false)]
