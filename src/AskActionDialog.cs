@@ -1,7 +1,6 @@
 using Eto.Drawing;
 using Eto.Forms;
 using FTPRushCore;
-using FTPRushCore.Controller;
 using FTPRushCore.Models;
 using FTPRushCore.Settings;
 

@@ -6,11 +6,8 @@ using Eto.Forms;
 using Eto.Drawing;
 
 using System.IO;
-using FTPRushDesktop.ViewModel;
 
-using FTPRushDesktop.Sites.ViewModel;
 using FTPRushCore.Settings;
-using Eto.Forms.CustomControls;
 using FTPRushCore.Models;
 using FTPRushCore;
 using FTPRushCore.Transfer;

@@ -6,7 +6,6 @@ using System.Linq;
 
 
 using Eto.Forms;
-using FTPRushDesktop.Custom_Controls;
 
 namespace FTPRushDesktop
 {
@@ -21,35 +20,35 @@ namespace FTPRushDesktop
             // The "first" and "second" views belong to the middle view of the tab that is active
             // at call time, so the result changes when the user switches tabs.
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            LocalView localView =  middleView.GetFirstView();
+            FileView localView =  middleView.GetFirstView();
             return localView.GetViewModel();
         }
 
         public FileViewModel GetActiveFirstRemoteViewModel()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            LocalView localView = middleView.GetFirstView();
+            FileView localView = middleView.GetFirstView();
             return localView.GetRemoteViewModel();
         }
 
         public FileViewModel GetActiveSecondViewModel()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            LocalView localView = middleView.GetSecondView();
+            FileView localView = middleView.GetSecondView();
             return localView.GetViewModel();
         }
 
         public FileViewModel GetActiveSecondRemoteViewModel()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            LocalView localView = middleView.GetSecondView();
+            FileView localView = middleView.GetSecondView();
             return localView.GetRemoteViewModel();
         }
 
         public void FirstSwitchToLocal()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            LocalView localView = middleView.GetFirstView();
+            FileView localView = middleView.GetFirstView();
             // true shows the pane's local file list, and false shows its server list.
             localView.SetLocalMode(true);
         }
@@ -57,21 +56,21 @@ namespace FTPRushDesktop
         public void FirstSwitchToServer()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            LocalView localView = middleView.GetFirstView();
+            FileView localView = middleView.GetFirstView();
             localView.SetLocalMode(false);
         }
 
         public void SecondSwitchToLocal()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            LocalView localView = middleView.GetSecondView();
+            FileView localView = middleView.GetSecondView();
             localView.SetLocalMode(true);
         }
 
         public void SecondSwitchToServer()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            LocalView localView = middleView.GetSecondView();
+            FileView localView = middleView.GetSecondView();
             localView.SetLocalMode(false);
         }
 

@@ -4,7 +4,6 @@ using FTPRushCore;
 using FTPRushCore.Models;
 using FTPRushCore.Settings;
 using FTPRushCore.Transfer;
-using FTPRushCore.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

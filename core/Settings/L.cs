@@ -175,6 +175,7 @@ namespace FTPRushCore.Settings
         GENERAL,
         HOST,
         HostPort,
+        IncludeGlobalFileFilter,
         InvalidPort,
         LastConnection,
         Local,

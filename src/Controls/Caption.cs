@@ -1,7 +1,7 @@
 using Eto.Drawing;
 using Eto.Forms;
 using FTPRushCore;
-using FTPRushDesktop.Settings.DesktopOptions;
+using static FTPRushDesktop.Settings.DesktopOptions;
 
 namespace FTPRushDesktop.Controls
 {

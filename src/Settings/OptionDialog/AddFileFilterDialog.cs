@@ -272,7 +272,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             otherTabLayout.AddSeparateRow(null, buttonOK, buttonCancel, null);
 
             this.Content = otherTabLayout;
-            this.SetWindowLocation(500);
+            this.SetWindowLocation(500, 400);
         }
 
         /// <summary>

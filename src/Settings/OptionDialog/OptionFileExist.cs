@@ -1,7 +1,6 @@
 using Eto.Forms;
 using Eto.Drawing;
 using FTPRushCore.Models;
-using FTPRushCore.DataProtocol;
 using FTPRushCore.Settings;
 using FTPRushDesktop.Controls;
 

@@ -1,6 +1,5 @@
 using FTPRushCore.Settings;
 using FTPRushDesktop.Controls;
-using FTPRushDesktop.Pages;
 using Eto.Drawing;
 using Orientation = Eto.Forms.Orientation;
 using Eto.Forms;
@@ -39,7 +38,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
         public override Image GetImage()
         {
-            return Bitmap.FromResource("FTPRushDesktop.Images.connect.png", null).WithSize(16, 16); ;
+            return Bitmap.FromResource("FTPRushDesktop.Images.connect.png").WithSize(16, 16); ;
         }
         #endregion
         #region Ganarate Layout

@@ -1,12 +1,10 @@
 using FTPRushCore.Models;
 using FTPRushCore.Settings;
 using FTPRushDesktop.Controls;
-using FTPRushDesktop.Pages;
 using Eto.Drawing;
 using Orientation = Eto.Forms.Orientation;
 using System.Collections.Generic;
 using Eto.Forms;
-using FTPRushDesktop.MessageBoxes;
 using Renci.SshNet;
 
 namespace FTPRushDesktop.Settings.OptionDialog
@@ -47,7 +45,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
         public override Image GetImage()
         {
-            return Bitmap.FromResource("FTPRushDesktop.Images.sftp.png", null).WithSize(16, 16); ;
+            return Bitmap.FromResource("FTPRushDesktop.Images.sftp.png").WithSize(16, 16); ;
         }
         #endregion
         #region Ganarate Layout
@@ -80,7 +78,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             var buttonAdd = new Eto.Forms.Button()
             {
                 ToolTip = Options.Lang[L.Add],
-                Image = Bitmap.FromResource("FTPRushDesktop.Images.button_add.png", null).WithSize(24, 24),
+                Image = Bitmap.FromResource("FTPRushDesktop.Images.button_add.png").WithSize(24, 24),
                 Width = 30,
                 Height = 30,
                 BackgroundColor = Colors.Transparent,
@@ -90,7 +88,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 var dialog = new AddSFTPKeyFileDialog
                 {
                     Title = Options.Lang[L.SFTPAddKeyfile],
-                    Icon = Eto.Drawing.Icon.FromResource("FTPRushDesktop.Images.add.ico", null)
+                    Icon = Eto.Drawing.Icon.FromResource("FTPRushDesktop.Images.add.ico")
                 };
                 dialog.ShowModal(OptionsDialog.OptionsWindow);
                 // Goes on only for a confirmed dialog with a non-empty path. Cancelling, or
@@ -132,7 +130,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             var buttonDelete = new Eto.Forms.Button()
             {
                 ToolTip = Options.Lang[L.Delete],
-                Image = Bitmap.FromResource("FTPRushDesktop.Images.button_delete.png", null).WithSize(24, 24),
+                Image = Bitmap.FromResource("FTPRushDesktop.Images.button_delete.png").WithSize(24, 24),
                 Width = 30,
                 Height = 30,
                 BackgroundColor = Colors.Transparent,

@@ -212,7 +212,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
 			Content = layout;
 
-            SetWindowLocation(706, 532);
+            this.SetWindowLocation(706, 532);
         }
 	}
 }

@@ -3,7 +3,6 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
     using Eto.Drawing;
     using Eto.Forms;
     using FTPRushCore;
-    using FTPRushCore.Utils;
     using FTPRushCore.Protocol;
     using FTPRushCore.Settings;
     using System;
