@@ -1,7 +1,8 @@
 // Stand-in for an Eto platform (headless, no window is drawn): the short table of named
 // behaviours that plain stored properties cannot give — the Application loop, sizes, visual
 // children (so Load recurses and DynamicLayout builds), focus, list and grid selection,
-// GetCellAt, DocumentControl and TabControl pages, radio groups and text buffers.
+// GetCellAt, GetDragInfo, cell editing, DocumentControl and TabControl pages, radio groups and
+// text buffers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -144,6 +145,19 @@ namespace Eto.Headless
                     return true;
                 case "GetCellAt": r = CellAt(s, (PointF)a[0]); return true;
                 case "GetDragInfo": r = DragInfo(s, (DragEventArgs)a[0]); return true;
+                case "BeginEdit": // the driver writes the item as the user would, then calls CommitEdit
+                    var edit = new GridViewCellEventArgs(((Grid)s.Widget).Columns[(int)a[1]], (int)a[0], (int)a[1], Items(s)[(int)a[0]]);
+                    s.Values["_edit"] = edit;
+                    s.Values["IsEditing"] = true;
+                    s.Raise("OnCellEditing", edit);
+                    return true;
+                case "CommitEdit":
+                case "CancelEdit":
+                    r = true;
+                    if (!s.Get<bool>("IsEditing")) return true;
+                    s.Values["IsEditing"] = false;
+                    if (m.Name == "CommitEdit") s.Raise("OnCellEdited", (GridViewCellEventArgs)s.Values["_edit"]);
+                    return true;
                 case "set_Value" when s.Is<NumericStepper.IHandler>():
                     s.Set("Value", Math.Max(s.Get<double>("MinValue"), Math.Min(s.Get<double>("MaxValue"), (double)a[0])), typeof(double));
                     return true;
