@@ -541,14 +541,14 @@ namespace FTPRushDesktop
 		}
 
 		/// <summary>
-		/// Raw commands are only enabled for SFTP connections; EnterCommand, however, only sends
-		/// through an FTPService.
+		/// Raw commands are only enabled for FTP connections, the ones EnterCommand sends through
+		/// an FTPService.
 		/// </summary>
 		public bool AllowCommand () {
 			if (!GetViewModel().IsConnected) {
 				return false;
 			}
-			if (GetViewModel().Client.Server.Protocol == ServerProtocol.Sftp){
+			if (GetViewModel().Client.Server.Protocol == ServerProtocol.FTP){
 				return true;
 			}
 			return false;

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using FTPRushCore.Models;
 using FTPRushCore.Protocol.FTP;
+using FTPRushCore.Settings;
 
 namespace FTPRushCore.Protocol
 {
@@ -58,6 +61,28 @@ namespace FTPRushCore.Protocol
                     return new FTPService(server);
                 default:
                     throw new NotSupportedException(GetProtocolDescription(server.Protocol));
+            }
+        }
+
+        /// <summary>
+        /// Runs connect, and while it fails with an error that retry allows, again after
+        /// Options.Setting.ConnectionDelay seconds, up to Options.Setting.ConnectionRetryNum more
+        /// times.
+        /// </summary>
+        internal static async Task Retry(Func<Task> connect, Func<Exception, bool> retry, CancellationToken token)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    await connect();
+                    return;
+                }
+                catch (Exception ex) when (attempt < Options.Setting.ConnectionRetryNum && !token.IsCancellationRequested && retry(ex))
+                {
+                    Rush.Log(LogFrom.Protocol, LogLevel.Warning, ex.Message);
+                    await Task.Delay(Options.Setting.ConnectionDelay * 1000, token);
+                }
             }
         }
     }

@@ -1,12 +1,12 @@
 """FTP test server for FtpServer.cs: ftpserver.py ROOT USER PASSWORD MODE (none|explicit|implicit).
-Listens on a free loopback port, prints "PORT <n>" and serves until killed. FXP is allowed.
-The self-signed certificate is written beside ROOT."""
+Listens on a free loopback port, prints "PORT <n>" and serves until killed. FXP is allowed, over
+TLS too (SSCN). The self-signed certificate is written beside ROOT."""
 import logging
 import os
 import sys
 
 from pyftpdlib.authorizers import DummyAuthorizer
-from pyftpdlib.handlers import FTPHandler, TLS_FTPHandler
+from pyftpdlib.handlers import FTPHandler, TLS_DTPHandler, TLS_FTPHandler
 from pyftpdlib.servers import FTPServer
 
 
@@ -29,7 +29,27 @@ def make_cert(folder):
     return path
 
 
-class ImplicitTLSHandler(TLS_FTPHandler):
+class SSCNDTPHandler(TLS_DTPHandler):
+    """Takes the TLS client's part on the data channel after SSCN ON (server-to-server TLS)."""
+
+    def secure_connection(self, ssl_context):
+        super().secure_connection(ssl_context)
+        if self.cmd_channel.sscn and self._ssl_requested:
+            self.socket.set_connect_state()
+
+
+class TLSHandler(TLS_FTPHandler):
+    dtp_handler = SSCNDTPHandler
+    proto_cmds = dict(TLS_FTPHandler.proto_cmds,
+                      SSCN=dict(perm=None, auth=True, arg=True, help="Syntax: SSCN <SP> ON|OFF"))
+    sscn = False
+
+    def ftp_SSCN(self, line):
+        self.sscn = line.upper() == "ON"
+        self.respond("200 SSCN:%s METHOD" % ("CLIENT" if self.sscn else "SERVER"))
+
+
+class ImplicitTLSHandler(TLSHandler):
     """TLS from the first byte; the greeting follows the handshake."""
 
     def handle(self):
@@ -44,7 +64,7 @@ def main():
     logging.basicConfig(level=logging.WARNING)
     authorizer = DummyAuthorizer()
     authorizer.add_user(user, password, root, perm="elradfmwMT")
-    handler = {"none": FTPHandler, "explicit": TLS_FTPHandler, "implicit": ImplicitTLSHandler}[mode]
+    handler = {"none": FTPHandler, "explicit": TLSHandler, "implicit": ImplicitTLSHandler}[mode]
     if mode != "none":
         handler.certfile = make_cert(os.path.dirname(os.path.abspath(root)))
     handler.authorizer = authorizer
