@@ -125,6 +125,9 @@ namespace FTPRushCore.ViewModels
         /// The listed entries, ".." first (except at the root), then folders, then files.
         /// </summary>
         public ObservableCollection<RushFileInfo> Items { get; } = new ObservableCollection<RushFileInfo>();
+        /// <summary>
+        /// Every folder listed, oldest first; the path box's items.
+        /// </summary>
         public ObservableCollection<string> RecentDirs { get; } = new ObservableCollection<string>();
         public SortType SortType { get; } = new SortType();
 
@@ -217,9 +220,10 @@ namespace FTPRushCore.ViewModels
             if (list == null)
                 return false;
             bool moved = path != CurrentDir;
-            CurrentDir = path;
+            // The path box selects CurrentDir by key, so the key is there first.
             if (!RecentDirs.Contains(path))
-                RecentDirs.Insert(0, path);
+                RecentDirs.Add(path);
+            CurrentDir = path;
             Items.Clear();
             foreach (var item in Sort(list, path))
                 Items.Add(item);

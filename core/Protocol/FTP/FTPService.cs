@@ -76,8 +76,8 @@ namespace FTPRushCore.Protocol.FTP
             config.DataConnectionReadTimeout = setting.DataConnectionTimeOut * 1000;
             config.DataConnectionType = setting.FTPDataTransferMode == 1 ? FtpDataConnectionType.PASV
                 : setting.FTPDataTransferMode == 2 ? FtpDataConnectionType.PORT : FtpDataConnectionType.AutoPassive;
-            // The options page's parsers are FluentFTP's minus IBMOS400, plus Legacy (-1), which
-            // FluentFTP no longer has.
+            // The options page stores FluentFTP's numbers up to IBM (IBMzOS), then NonStop as 7;
+            // its Legacy (-1) FluentFTP no longer has, so it parses as Auto.
             config.ListingParser = setting.FTPListParser == 7 ? FtpParser.NonStop : (FtpParser)Math.Max(setting.FTPListParser, 0);
             config.TimeConversion = FtpDate.LocalTime;
             if (setting.FTPCharset != 0)
@@ -114,7 +114,7 @@ namespace FTPRushCore.Protocol.FTP
                     case 2:
                         return FtpListOption.UseStat;
                     case 3:
-                        return FtpListOption.NameList;
+                        return FtpListOption.ForceNameList;
                     default:
                         return FtpListOption.Auto;
                 }
@@ -144,8 +144,9 @@ namespace FTPRushCore.Protocol.FTP
 
         private static RushFileInfo ToInfo(FtpListItem item)
         {
+            // A name listing gives no size (-1), which a RushFileInfo would take for a shortcut.
             bool dir = item.Type == FtpObjectType.Directory;
-            return new RushFileInfo(item.Name, dir, dir ? 0 : item.Size, item.Modified);
+            return new RushFileInfo(item.Name, dir, dir ? 0 : Math.Max(item.Size, 0), item.Modified);
         }
 
         public async Task<RushFileInfo> GetInfo(string path, CancellationToken token)
