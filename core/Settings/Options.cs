@@ -117,7 +117,7 @@ namespace FTPRushCore.Settings
         public bool SSLOnFXP { get; set; }
         /// <summary>0 Auto, 1 LIST, 2 STAT, 3 NLST.</summary>
         public int FTPListCommand { get; set; }
-        /// <summary>FluentFTP's FtpParser numbering: 0 Auto, -1 its legacy parser.</summary>
+        /// <summary>The FTP options page's parser index less one: -1 Legacy, 0 Auto, 1 Machine...</summary>
         public int FTPListParser { get; set; }
         /// <summary>0 Auto, 1 PASV, 2 PORT.</summary>
         public int FTPDataTransferMode { get; set; }
