@@ -263,10 +263,22 @@ namespace Eto.Headless
             return binding != null ? binding.GetValue(item) : (item as IListItem)?.Text ?? item?.ToString();
         }
 
-        static List<int> Rows(State s) => (List<int>)(s.Values.TryGetValue("_rows", out var r) ? r : s.Values["_rows"] = new List<int>());
+        static List<int> Rows(State s)
+        {
+            if (s.Is<TreeGridView.IHandler>()) // a tree's selection is its SelectedItem, a row of the visible items
+                return new[] { Items(s).IndexOf(s.Get<ITreeGridItem>("SelectedItem")) }.Where(i => i >= 0).ToList();
+            return (List<int>)(s.Values.TryGetValue("_rows", out var r) ? r : s.Values["_rows"] = new List<int>());
+        }
 
         static void SetRows(State s, IEnumerable<int> rows)
         {
+            if (s.Is<TreeGridView.IHandler>())
+            {
+                var items = Items(s);
+                var item = rows.Where(i => i >= 0 && i < items.Count).Select(i => items[i]).FirstOrDefault();
+                if (item != s.Get<ITreeGridItem>("SelectedItem")) s.Set("SelectedItem", item, typeof(ITreeGridItem));
+                return;
+            }
             var next = rows.Distinct().ToList();
             var list = Rows(s);
             if (list.SequenceEqual(next)) return;

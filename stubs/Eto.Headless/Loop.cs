@@ -45,6 +45,9 @@ namespace Eto.Headless
             App.Raise("OnTerminating", e);
             if (e.Cancel) return;
             Quitting = true;
+            // As on Windows, quitting closes the main form: it gets Closing and Closed.
+            var main = Handler.Of((App.Widget as Eto.Forms.Application)?.MainForm);
+            if (main != null) Windows.Close(main);
             lock (gate) Monitor.PulseAll(gate);
         }
 
