@@ -58,7 +58,7 @@ namespace FTPRushDesktop
             gridview.Columns.Add(new GridColumn
             {
                 HeaderText = Options.Lang[L.Source],
-                DataCell = new TextBoxCell("SouceName"),
+                DataCell = new TextBoxCell("SourceName"),
                 Sortable = true
             });
             gridview.Columns.Add(new GridColumn
