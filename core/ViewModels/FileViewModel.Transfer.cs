@@ -50,7 +50,7 @@ namespace FTPRushCore.ViewModels
         /// </summary>
         internal static bool SkipsTransfer(Server server, string name, bool dir, TransferDirection direction)
         {
-            var filter = new FileViewModel(false, false) { Server = server }.GetFileFilter(name, dir);
+            var filter = GetFileFilter(server, name, dir);
             return filter != null && (direction == TransferDirection.LocalToServer ? filter.SkipLocalToServer
                 : direction == TransferDirection.ServerToLocal ? filter.SkipServerToLocal : filter.SkipServerToServer);
         }

@@ -341,8 +341,13 @@ namespace FTPRushCore.ViewModels
         /// </summary>
         public RushFileFilter GetFileFilter(string name, bool dir)
         {
-            var filters = Server?.FileFilters ?? Enumerable.Empty<RushFileFilter>();
-            if (Server == null || Server.IncludeGlobalFileFilter)
+            return GetFileFilter(Server, name, dir);
+        }
+
+        internal static RushFileFilter GetFileFilter(Server server, string name, bool dir)
+        {
+            var filters = server?.FileFilters ?? Enumerable.Empty<RushFileFilter>();
+            if (server == null || server.IncludeGlobalFileFilter)
                 filters = filters.Concat(Options.Setting.FileFilters);
             return filters.FirstOrDefault(f =>
                 (f.FileFilterScope == FileFilterScope.FolderAndFile || (f.FileFilterScope == FileFilterScope.Folder) == dir)
