@@ -33,34 +33,12 @@ namespace FTPRushCore.Protocol.SFTP
 
         public async Task<string> Connect(CancellationToken token)
         {
-            var client = new SftpClient(CreateConnectionInfo());
+            _client = new SftpClient(CreateConnectionInfo());
             if (Options.Setting.DataConnectionTimeOut > 0)
-                client.OperationTimeout = TimeSpan.FromSeconds(Options.Setting.DataConnectionTimeOut);
-            try
-            {
-                for (int attempt = 1; ; attempt++)
-                {
-                    try
-                    {
-                        await client.ConnectAsync(token);
-                        break;
-                    }
-                    catch (Exception ex) when (!(ex is SshAuthenticationException) && !token.IsCancellationRequested
-                        && attempt <= Options.Setting.ConnectionRetryNum)
-                    {
-                        Rush.Log(LogFrom.Protocol, LogLevel.Warning, ex.Message);
-                        await Task.Delay(TimeSpan.FromSeconds(Options.Setting.ConnectionDelay), token);
-                    }
-                }
-            }
-            catch (Exception)
-            {
-                client.Dispose();
-                throw;
-            }
-            _client = client;
-            Rush.Log(LogFrom.Protocol, LogLevel.Status, "SFTP " + Server.DisplayText + ": " + client.ConnectionInfo.ServerVersion);
-            return Rush.FormatDir(string.IsNullOrEmpty(Server.DefaultRemotePath) ? client.WorkingDirectory : Server.DefaultRemotePath);
+                _client.OperationTimeout = TimeSpan.FromSeconds(Options.Setting.DataConnectionTimeOut);
+            await ProtocolHelper.Retry(() => _client.ConnectAsync(token), ex => !(ex is SshAuthenticationException), token);
+            Rush.Log(LogFrom.Protocol, LogLevel.Status, Server.DisplayText + ": " + _client.ConnectionInfo.ServerVersion);
+            return Rush.FormatDir(string.IsNullOrEmpty(Server.DefaultRemotePath) ? _client.WorkingDirectory : Server.DefaultRemotePath);
         }
 
         private ConnectionInfo CreateConnectionInfo()
@@ -97,15 +75,17 @@ namespace FTPRushCore.Protocol.SFTP
         {
             var client = _client;
             _client = null;
-            if (client != null)
+            return client == null ? Task.CompletedTask : Task.Run(() =>
             {
-                return Task.Run(() =>
+                try
                 {
                     client.Disconnect();
+                }
+                finally
+                {
                     client.Dispose();
-                });
-            }
-            return Task.CompletedTask;
+                }
+            });
         }
 
         public Task<List<RushFileInfo>> ListDir(string dir, CancellationToken token)
