@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using FTPRushCore.Models;
 
@@ -26,7 +25,6 @@ namespace FTPRush.Tests
 
         private readonly string _folder;
         private readonly Process _process;
-        private readonly StringBuilder _log = new StringBuilder();
 
         public SshServer()
         {
@@ -68,30 +66,22 @@ namespace FTPRush.Tests
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            var info = new ProcessStartInfo("/usr/sbin/sshd", $"-D -e -f \"{config}\" -p {Port}")
-            {
-                UseShellExecute = false,
-                RedirectStandardError = true
-            };
+            // The log goes to a file: a pipe would be held open by the sessions sshd forks.
+            var log = Path.Combine(_folder, "sshd.log");
+            var info = new ProcessStartInfo("/usr/sbin/sshd", $"-D -E \"{log}\" -f \"{config}\" -p {Port}") { UseShellExecute = false };
             info.EnvironmentVariables["LD_PRELOAD"] = Directory.GetDirectories("/usr/lib")
                 .Select(d => Path.Combine(d, "libnss_wrapper.so")).FirstOrDefault(File.Exists) ?? "libnss_wrapper.so";
             info.EnvironmentVariables["NSS_WRAPPER_PASSWD"] = Path.Combine(_folder, "passwd");
             info.EnvironmentVariables["NSS_WRAPPER_GROUP"] = Path.Combine(_folder, "group");
             info.EnvironmentVariables["NSS_WRAPPER_SHADOW"] = Path.Combine(_folder, "shadow");
-            var listening = new ManualResetEventSlim();
             _process = Process.Start(info);
-            _process.ErrorDataReceived += (s, e) =>
-            {
-                lock (_log)
-                    _log.AppendLine(e.Data);
-                if (e.Data == null || e.Data.StartsWith("Server listening"))
-                    listening.Set();
-            };
-            _process.BeginErrorReadLine();
-            if (!listening.Wait(TimeSpan.FromSeconds(20)) || _process.HasExited)
+            string Log() => File.Exists(log) ? File.ReadAllText(log) : string.Empty;
+            for (int i = 0; i < 200 && !_process.HasExited && !Log().Contains("Server listening"); i++)
+                Thread.Sleep(100);
+            if (!Log().Contains("Server listening"))
             {
                 Dispose();
-                throw new InvalidOperationException("sshd did not start (openssh-server, libnss-wrapper): " + _log);
+                throw new InvalidOperationException("sshd did not start (openssh-server, libnss-wrapper): " + Log());
             }
         }
 
