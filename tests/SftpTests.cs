@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using FTPRushCore;
 using FTPRushCore.Models;
 using FTPRushCore.Settings;
+using FTPRushCore.Transfer;
 using FTPRushCore.ViewModels;
 using Xunit;
 
@@ -80,6 +82,51 @@ namespace FTPRush.Tests
                 {
                     Options.Setting.SFTPKeyFiles.Remove(key);
                 }
+            }
+        }
+
+        private static async Task Transfer(FileViewModel source, string dir, FileViewModel target, string into = null)
+        {
+            var manager = TransferManager.Instance();
+            await source.TraverseDir(new List<string> { dir }, target, into, false);
+            for (int i = 0; i < 400 && (manager.IsActive || manager.GetActiveTransfer() > 0); i++)
+                await Task.Delay(50);
+            Assert.False(manager.IsActive);
+        }
+
+        private static void AssertTree(string dir)
+        {
+            Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "a.txt")));
+            Assert.Equal("bb", File.ReadAllText(Path.Combine(dir, "sub", "b.txt")));
+        }
+
+        [Fact]
+        public async Task FolderGoesUpDownAndRelaysBothWaysWithFtp()
+        {
+            var local = TestEnvironment.NewFolder();
+            Directory.CreateDirectory(Path.Combine(local, "tree", "sub"));
+            File.WriteAllText(Path.Combine(local, "tree", "a.txt"), "a");
+            File.WriteAllText(Path.Combine(local, "tree", "sub", "b.txt"), "bb");
+            using (var ssh = new SshServer())
+            using (var ftp = new FtpServer())
+            {
+                var localPane = await Pane(Server.Local, local);
+                var sftp = await Pane(ssh.ToServer());
+                var ftpPane = await Pane(ftp.ToServer(), "/");
+                await Transfer(localPane, "tree/", sftp);
+                AssertTree(Path.Combine(ssh.Root, "tree"));
+
+                await Transfer(sftp, "tree/", ftpPane);
+                AssertTree(Path.Combine(ftp.Root, "tree"));
+                await sftp.CreateDirectory("back");
+                await Transfer(ftpPane, "tree/", sftp, sftp.CurrentDir + "back/");
+                AssertTree(Path.Combine(ssh.Root, "back", "tree"));
+
+                var target = TestEnvironment.NewFolder();
+                await Transfer(sftp, "back/", await Pane(Server.Local, target));
+                AssertTree(Path.Combine(target, "back", "tree"));
+                await sftp.Close();
+                await ftpPane.Close();
             }
         }
     }
