@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using FTPRushCore.Models;
 using FTPRushCore.Protocol.FTP;
+using FTPRushCore.Protocol.SFTP;
 using FTPRushCore.Settings;
 
 namespace FTPRushCore.Protocol
@@ -59,6 +60,8 @@ namespace FTPRushCore.Protocol
                     return new LocalClient();
                 case ServerProtocol.FTP:
                     return new FTPService(server);
+                case ServerProtocol.SFTP:
+                    return new SFTPService(server);
                 default:
                     throw new NotSupportedException(GetProtocolDescription(server.Protocol));
             }
