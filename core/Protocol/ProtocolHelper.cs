@@ -56,6 +56,8 @@ namespace FTPRushCore.Protocol
                     return new LocalClient();
                 case ServerProtocol.FTP:
                     return new FTPService(server);
+                case ServerProtocol.AmazonS3:
+                    return new S3.S3Client(server);
                 default:
                     throw new NotSupportedException(GetProtocolDescription(server.Protocol));
             }
