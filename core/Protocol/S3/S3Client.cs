@@ -69,7 +69,7 @@ namespace FTPRushCore.Protocol.S3
                     config.ProxyCredentials = new NetworkCredential(proxy.Username, proxy.Password);
             }
             _client = new AmazonS3Client(new BasicAWSCredentials(Server.Username, Server.Password), config);
-            var start = string.IsNullOrEmpty(Server.DefaultRemotePath) ? "/" : Rush.FormatDir(Server.DefaultRemotePath);
+            var start = Rush.FormatDir("/" + Server.DefaultRemotePath.TrimStart('/'));
             try
             {
                 await ListDir(start, token);
