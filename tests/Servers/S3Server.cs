@@ -24,7 +24,7 @@ namespace FTPRush.Tests
         private readonly Process _process;
         private readonly string _folder;
         private readonly string _oldEndpoint = Environment.GetEnvironmentVariable(EndpointVariable);
-        private readonly S3rverPipeline _signing = new S3rverPipeline();
+        private readonly S3rverPipeline _pipeline = new S3rverPipeline();
 
         public S3Server()
         {
@@ -53,7 +53,7 @@ namespace FTPRush.Tests
             }
             var endpoint = "http://" + line.Substring(20);
             Environment.SetEnvironmentVariable(EndpointVariable, endpoint);
-            RuntimePipelineCustomizerRegistry.Instance.Register(_signing);
+            RuntimePipelineCustomizerRegistry.Instance.Register(_pipeline);
             using (var client = new AmazonS3Client(AccessKey, SecretKey, new AmazonS3Config { ServiceURL = endpoint, ForcePathStyle = true }))
             {
                 client.PutBucketAsync(Bucket).GetAwaiter().GetResult();
@@ -66,8 +66,8 @@ namespace FTPRush.Tests
         /// </summary>
         public bool SignatureVersion2
         {
-            get { return _signing.Version2; }
-            set { _signing.Version2 = value; }
+            get { return _pipeline.Version2; }
+            set { _pipeline.Version2 = value; }
         }
 
         public Server ToServer(string secretKey = SecretKey)
@@ -77,7 +77,7 @@ namespace FTPRush.Tests
 
         public void Dispose()
         {
-            RuntimePipelineCustomizerRegistry.Instance.Deregister(_signing.UniqueName);
+            RuntimePipelineCustomizerRegistry.Instance.Deregister(_pipeline.UniqueName);
             Environment.SetEnvironmentVariable(EndpointVariable, _oldEndpoint);
             try
             {
@@ -138,8 +138,6 @@ namespace FTPRush.Tests
                         put.InputStream = copy;
                     }
                 }
-                if (request is UploadPartRequest part)
-                    part.UseChunkEncoding = false;
                 ((ClientConfig)executionContext.RequestContext.ClientConfig).SignatureVersion = _owner.Version2 ? "2" : "4";
                 return base.InvokeAsync<T>(executionContext);
             }

@@ -47,7 +47,9 @@ namespace FTPRushCore.Protocol.S3
                 ReadWriteTimeout = TimeSpan.FromSeconds(Options.Setting.DataConnectionTimeOut),
                 MaxErrorRetry = Options.Setting.ConnectionRetryNum
             };
+            // The region from the environment or the profile (no instance-metadata call).
             var region = FallbackRegionFactory.GetRegionEndpoint(false) ?? RegionEndpoint.USEast1;
+            // ServiceURL holds the SDK's endpoint setting when one is in effect.
             if (config.ServiceURL == null)
             {
                 config.RegionEndpoint = region;
