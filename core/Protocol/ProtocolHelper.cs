@@ -62,6 +62,8 @@ namespace FTPRushCore.Protocol
                     return new FTPService(server);
                 case ServerProtocol.SFTP:
                     return new SFTPService(server);
+                case ServerProtocol.AmazonS3:
+                    return new S3.S3Client(server);
                 default:
                     throw new NotSupportedException(GetProtocolDescription(server.Protocol));
             }
