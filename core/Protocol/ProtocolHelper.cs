@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FTPRushCore.Models;
 using FTPRushCore.Protocol.FTP;
+using FTPRushCore.Protocol.WebDAV;
 
 namespace FTPRushCore.Protocol
 {
@@ -56,6 +57,9 @@ namespace FTPRushCore.Protocol
                     return new LocalClient();
                 case ServerProtocol.FTP:
                     return new FTPService(server);
+                case ServerProtocol.WebDAV:
+                case ServerProtocol.OwnCloud:
+                    return new WebDAVService(server);
                 default:
                     throw new NotSupportedException(GetProtocolDescription(server.Protocol));
             }

@@ -1,0 +1,113 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using FTPRushCore.Models;
+
+namespace FTPRush.Tests
+{
+    /// <summary>
+    /// Real WebDAV server (Debian apache2, mod_dav_fs, basic authentication) on a free loopback
+    /// port, serving a temp root folder at "/" and, for OwnCloud, at /remote.php/webdav.
+    /// </summary>
+    public sealed class WebDavServer : IDisposable
+    {
+        public const string User = "rush";
+        public const string Password = "secret";
+
+        private readonly Process _process;
+        private readonly string _folder;
+
+        public WebDavServer()
+        {
+            _folder = TestEnvironment.NewFolder();
+            Root = Path.Combine(_folder, "root");
+            Directory.CreateDirectory(Root);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Run("htpasswd", $"-cb \"{_folder}/htpasswd\" {User} {Password}");
+            // Apache refuses to serve as root: it then serves as www-data, which owns the folder.
+            bool asRoot = Environment.UserName == "root";
+            if (asRoot)
+                Run("chown", $"-R www-data:www-data \"{_folder}\"");
+            var modules = "";
+            foreach (var module in new[] { "mpm_prefork", "authz_core", "authn_core", "authn_file", "auth_basic", "authz_user", "alias", "dav", "dav_fs" })
+                modules += $"LoadModule {module}_module /usr/lib/apache2/modules/mod_{module}.so\n";
+            File.WriteAllText(Path.Combine(_folder, "httpd.conf"), modules + $@"
+{(asRoot ? "User www-data\nGroup www-data" : "")}
+ServerName 127.0.0.1
+Listen 127.0.0.1:{Port}
+PidFile ""{_folder}/httpd.pid""
+ErrorLog ""{_folder}/error.log""
+DefaultRuntimeDir ""{_folder}""
+DAVLockDB ""{_folder}/davlock""
+DocumentRoot ""{Root}""
+Alias /remote.php/webdav ""{Root}""
+<Directory ""{Root}"">
+    DAV On
+    AuthType Basic
+    AuthName WebDAV
+    AuthUserFile ""{_folder}/htpasswd""
+    Require valid-user
+</Directory>
+");
+            // Its own session: apache stops by signalling its whole process group.
+            _process = Process.Start(new ProcessStartInfo("setsid", $"/usr/sbin/apache2 -DFOREGROUND -f \"{_folder}/httpd.conf\"") { UseShellExecute = false });
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", Port))
+                        break;
+                }
+                catch (SocketException) when (i < 100 && !_process.HasExited)
+                {
+                    Thread.Sleep(100);
+                }
+                catch (SocketException)
+                {
+                    Dispose();
+                    throw new InvalidOperationException("apache2 did not start (apache2, apache2-utils)");
+                }
+            }
+        }
+
+        public int Port { get; }
+
+        /// <summary>
+        /// The local folder served as "/".
+        /// </summary>
+        public string Root { get; }
+
+        public Server ToServer(ServerProtocol protocol = ServerProtocol.WebDAV)
+        {
+            return new Server { Protocol = protocol, Host = "127.0.0.1", Port = Port, Username = User, Password = Password };
+        }
+
+        private static void Run(string file, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }))
+                process.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            // SIGTERM: the parent stops its children too.
+            if (!_process.HasExited)
+                Run("kill", _process.Id.ToString());
+            _process.WaitForExit();
+            _process.Dispose();
+            try
+            {
+                Directory.Delete(_folder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
