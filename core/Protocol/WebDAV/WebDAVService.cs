@@ -62,23 +62,16 @@ namespace FTPRushCore.Protocol.WebDAV
             _authorization = string.IsNullOrEmpty(Server.Username) ? null
                 : "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Server.Username + ":" + Server.Password));
             var dir = string.IsNullOrEmpty(Server.DefaultRemotePath) ? "/" : Rush.FormatDir(Server.DefaultRemotePath);
-            for (int attempt = 0; ; attempt++)
+            // HTTP has no login of its own: the start folder's PROPFIND is it. A reply (401, 404)
+            // is final; a failed connection is tried again.
+            await ProtocolHelper.Retry(async () =>
             {
-                try
-                {
-                    var info = await GetInfo(dir, token);
-                    if (info == null || !info.Dir)
-                        throw new DirectoryNotFoundException(dir);
-                    IsConnected = true;
-                    return dir;
-                }
-                catch (WebException ex) when (ex.Status != WebExceptionStatus.ProtocolError && !token.IsCancellationRequested
-                    && attempt < Options.Setting.ConnectionRetryNum)
-                {
-                    Rush.Log(LogFrom.Protocol, LogLevel.Warning, ex.Message);
-                    await Task.Delay(Options.Setting.ConnectionDelay * 1000, token);
-                }
-            }
+                var info = await GetInfo(dir, token);
+                if (info == null || !info.Dir)
+                    throw new DirectoryNotFoundException(dir);
+            }, ex => ex is WebException web && web.Status != WebExceptionStatus.ProtocolError, token);
+            IsConnected = true;
+            return dir;
         }
 
         public Task Disconnect()
