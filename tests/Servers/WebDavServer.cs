@@ -10,7 +10,7 @@ namespace FTPRush.Tests
 {
     /// <summary>
     /// Real WebDAV server (Debian apache2, mod_dav_fs, basic authentication) on a free loopback
-    /// port, serving a temp root folder at "/" and, for OwnCloud, at /remote.php/webdav.
+    /// port, serving a temp root folder at "/", or for OwnCloud at /remote.php/webdav only.
     /// </summary>
     public sealed class WebDavServer : IDisposable
     {
@@ -19,12 +19,15 @@ namespace FTPRush.Tests
 
         private readonly Process _process;
         private readonly string _folder;
+        private readonly ServerProtocol _protocol;
 
-        public WebDavServer()
+        public WebDavServer(ServerProtocol protocol = ServerProtocol.WebDAV)
         {
+            _protocol = protocol;
             _folder = TestEnvironment.NewFolder();
             Root = Path.Combine(_folder, "root");
             Directory.CreateDirectory(Root);
+            var documentRoot = protocol == ServerProtocol.OwnCloud ? Directory.CreateDirectory(Path.Combine(_folder, "www")).FullName : Root;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -45,7 +48,7 @@ PidFile ""{_folder}/httpd.pid""
 ErrorLog ""{_folder}/error.log""
 DefaultRuntimeDir ""{_folder}""
 DAVLockDB ""{_folder}/davlock""
-DocumentRoot ""{Root}""
+DocumentRoot ""{documentRoot}""
 Alias /remote.php/webdav ""{Root}""
 <Directory ""{Root}"">
     DAV On
@@ -79,18 +82,18 @@ Alias /remote.php/webdav ""{Root}""
         public int Port { get; }
 
         /// <summary>
-        /// The local folder served as "/".
+        /// The local folder the site's "/" shows.
         /// </summary>
         public string Root { get; }
 
-        public Server ToServer(ServerProtocol protocol = ServerProtocol.WebDAV)
+        public Server ToServer()
         {
-            return new Server { Protocol = protocol, Host = "127.0.0.1", Port = Port, Username = User, Password = Password };
+            return new Server { Protocol = _protocol, Host = "127.0.0.1", Port = Port, Username = User, Password = Password };
         }
 
         private static void Run(string file, string arguments)
         {
-            using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }))
+            using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true }))
                 process.WaitForExit();
         }
 
