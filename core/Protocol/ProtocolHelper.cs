@@ -5,7 +5,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using FTPRushCore.Models;
 using FTPRushCore.Protocol.FTP;
+using FTPRushCore.Protocol.S3;
 using FTPRushCore.Protocol.SFTP;
+using FTPRushCore.Protocol.WebDAV;
 using FTPRushCore.Settings;
 
 namespace FTPRushCore.Protocol
@@ -63,7 +65,10 @@ namespace FTPRushCore.Protocol
                 case ServerProtocol.SFTP:
                     return new SFTPService(server);
                 case ServerProtocol.AmazonS3:
-                    return new S3.S3Client(server);
+                    return new S3Client(server);
+                case ServerProtocol.WebDAV:
+                case ServerProtocol.OwnCloud:
+                    return new WebDAVService(server);
                 default:
                     throw new NotSupportedException(GetProtocolDescription(server.Protocol));
             }
