@@ -5,10 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Eto.Drawing;
 using Eto.Forms;
 using Eto.Headless;
 using FTPRushCore;
-using Eto.Drawing;
 using FTPRushCore.Models;
 using FTPRushCore.Settings;
 using FTPRushCore.Transfer;
@@ -26,6 +26,10 @@ namespace FTPRush.Tests
     public class DesktopTests : IDisposable
     {
         static MainForm _form;
+        FtpServer _server;
+
+        /// <summary>An FTP server for this test; the panes log off before it stops.</summary>
+        FtpServer Server => _server ?? (_server = new FtpServer());
 
         public DesktopTests()
         {
@@ -44,8 +48,18 @@ namespace FTPRush.Tests
             Assert.True(started.Wait(TimeSpan.FromSeconds(60)), "main window did not open");
         }
 
+        /// <summary>Leaves both panes disconnected and the transfer lists empty.</summary>
         public void Dispose()
         {
+            On(() =>
+            {
+                Tm.StopAndRemoveAll();
+                Tm.RemoveAllFailedItem();
+                Pane(true).GetRemoteViewModel().Close();
+                Pane(false).GetRemoteViewModel().Close();
+            });
+            Until(() => !Pane(true).GetRemoteViewModel().IsConnected && !Pane(false).GetRemoteViewModel().IsConnected, "disconnected");
+            _server?.Dispose();
             Headless.Reset();
         }
 
@@ -157,23 +171,22 @@ namespace FTPRush.Tests
             Headless.Raise(Grid(pane), "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Primary, Keys.None, new PointF(5, Row(pane, name) * 20 + 5))));
 
         /// <summary>Logs the pane in to the server and waits for its listing.</summary>
-        static void Connect(bool first, FtpServer server, string expected)
+        void Connect(bool first, string expected)
         {
-            On(() => { Pane(first).SetLocalMode(false); Pane(first).GetRemoteViewModel().Login(server.ToServer()); });
-            Until(() => Lists(Pane(first), expected), "remote listing");
+            var server = Server.ToServer();
+            On(() => { Pane(first).SetLocalMode(false); Pane(first).GetRemoteViewModel().Login(server); });
+            Until(() => Pane(first).GetViewModel().IsConnected && !Pane(first).GetViewModel().IsActioning && Lists(Pane(first), expected), "remote listing");
         }
 
-        static void Disconnect() => On(() => { Pane(true).GetRemoteViewModel().Close(); Pane(false).GetRemoteViewModel().Close(); });
-
         /// <summary>A local folder in the first pane holding the named files, the server in the second.</summary>
-        static string UploadSetup(FtpServer server, params string[] files)
+        string UploadSetup(params string[] files)
         {
             var folder = TestEnvironment.NewFolder();
             foreach (var f in files)
                 File.WriteAllText(Path.Combine(folder, f), f);
-            File.WriteAllText(Path.Combine(server.Root, "there.txt"), "");
+            File.WriteAllText(Path.Combine(Server.Root, "there.txt"), "");
             Browse(true, folder, files[0]);
-            Connect(false, server, "there.txt");
+            Connect(false, "there.txt");
             return folder;
         }
 
@@ -187,28 +200,24 @@ namespace FTPRush.Tests
         [Fact]
         public void QuickConnectLogsInAndRefusesAnEmptyHost()
         {
-            using (var server = new FtpServer())
+            File.WriteAllText(Path.Combine(Server.Root, "hello.txt"), "hi");
+            On(() =>
             {
-                File.WriteAllText(Path.Combine(server.Root, "hello.txt"), "hi");
-                On(() =>
-                {
-                    Field<TextBox>(_form, "_hostText").Text = "";
-                    Field<Eto.Forms.Button>(_form, "_connectButton").PerformClick();
-                });
-                Assert.Contains(Options.Lang[L.Lang_283], Headless.Messages);
+                Field<TextBox>(_form, "_hostText").Text = "";
+                Field<Eto.Forms.Button>(_form, "_connectButton").PerformClick();
+            });
+            Assert.Contains(Options.Lang[L.Lang_283], Headless.Messages);
 
-                On(() =>
-                {
-                    Field<TextBox>(_form, "_hostText").Text = "127.0.0.1";
-                    Field<TextBox>(_form, "_portText").Text = server.Port.ToString();
-                    Field<TextBox>(_form, "_userText").Text = FtpServer.User;
-                    Field<PasswordBox>(_form, "_passText").Text = FtpServer.Password;
-                    Field<Eto.Forms.Button>(_form, "_connectButton").PerformClick();
-                });
-                Until(() => _form.GetActiveView().GetRemoteViewModel().Items.Any(i => i.Name == "hello.txt"), "remote listing");
-                Disconnect();
-                SiteManager.SiteSetting.QuickConnectItem.Children.RemoveAt(0);
-            }
+            On(() =>
+            {
+                Field<TextBox>(_form, "_hostText").Text = "127.0.0.1";
+                Field<TextBox>(_form, "_portText").Text = Server.Port.ToString();
+                Field<TextBox>(_form, "_userText").Text = FtpServer.User;
+                Field<PasswordBox>(_form, "_passText").Text = FtpServer.Password;
+                Field<Eto.Forms.Button>(_form, "_connectButton").PerformClick();
+            });
+            Until(() => _form.GetActiveView().GetRemoteViewModel().Items.Any(i => i.Name == "hello.txt"), "remote listing");
+            SiteManager.SiteSetting.QuickConnectItem.Children.RemoveAt(0);
         }
 
         [Fact]
@@ -230,16 +239,12 @@ namespace FTPRush.Tests
             On(() => Pane(true).UpDir());
             Until(() => Lists(Pane(true), "sub"), "parent folder");
 
-            using (var server = new FtpServer())
-            {
-                Directory.CreateDirectory(Path.Combine(server.Root, "dir"));
-                File.WriteAllText(Path.Combine(server.Root, "dir", "remote.txt"), "");
-                Connect(false, server, "dir");
-                DoubleClick(Pane(false), "dir");
-                Until(() => Lists(Pane(false), "remote.txt"), "remote folder opened");
-                Assert.True(On(() => Lists(Pane(true), "sub")));
-                Disconnect();
-            }
+            Directory.CreateDirectory(Path.Combine(Server.Root, "dir"));
+            File.WriteAllText(Path.Combine(Server.Root, "dir", "remote.txt"), "");
+            Connect(false, "dir");
+            DoubleClick(Pane(false), "dir");
+            Until(() => Lists(Pane(false), "remote.txt"), "remote folder opened");
+            Assert.True(On(() => Lists(Pane(true), "sub")));
         }
 
         [Fact]
@@ -306,7 +311,9 @@ namespace FTPRush.Tests
             try
             {
                 Assert.Equal(Path.GetFileName(folder), mark.Name);
-                Browse(true, TestEnvironment.NewFolder(), "..");
+                var elsewhere = TestEnvironment.NewFolder();
+                File.WriteAllText(Path.Combine(elsewhere, "other.txt"), "");
+                Browse(true, elsewhere, "other.txt");
                 OnMenu(m => Item(m.Items, mark.Name).PerformClick());
                 On(() => Pane(true).BookMark());
                 Until(() => Lists(Pane(true), "marked.txt"), "bookmark followed");
@@ -321,36 +328,32 @@ namespace FTPRush.Tests
         public void SiteManagerAddsASiteAndConnectsToIt()
         {
             var before = SiteManager.SiteSetting.RootItem;
-            using (var server = new FtpServer())
+            File.WriteAllText(Path.Combine(Server.Root, "site.txt"), "");
+            OnOpen<SiteManagerDialog>(d =>
             {
-                File.WriteAllText(Path.Combine(server.Root, "site.txt"), "");
-                OnOpen<SiteManagerDialog>(d =>
-                {
-                    Click(d, Options.Lang[L.Tooltip_AddServer]);
-                    var site = Field<TreeGridView>(d, "leftview").SelectedItem;
-                    var page = Field<object>(Field<object>(site, "SiteDetails"), "_siteGeneral");
-                    Field<TextBox>(page, "textboxHost").Text = "127.0.0.1";
-                    Field<TextBox>(page, "textboxPort").Text = "0";
-                    Field<TextBox>(page, "textboxUserName").Text = FtpServer.User;
-                    Field<PasswordBox>(page, "textboxPassword").Text = FtpServer.Password;
-                    Click(d, Options.Lang[L.Button_Connect]);
-                    Assert.True(d.Visible);
-                    Field<TextBox>(page, "textboxPort").Text = server.Port.ToString();
-                    Click(d, Options.Lang[L.Button_Connect]);
-                });
-                try
-                {
-                    Menu(L.Lang_1);
-                    Assert.Contains(Options.Lang[L.PORT] + " :1-65535", Headless.Messages);
-                    Until(() => Lists(_form.GetActiveView(), "site.txt"), "connected to the new site");
-                    Assert.Equal(server.Port, SiteManager.SiteSetting.SitesItem.Children.Last().Server.Port);
-                    Disconnect();
-                }
-                finally
-                {
-                    SiteManager.SiteSetting.RootItem = before;
-                    SiteManager.Save();
-                }
+                Click(d, Options.Lang[L.Tooltip_AddServer]);
+                var site = Field<TreeGridView>(d, "leftview").SelectedItem;
+                var page = Field<object>(Field<object>(site, "SiteDetails"), "_siteGeneral");
+                Field<TextBox>(page, "textboxHost").Text = "127.0.0.1";
+                Field<TextBox>(page, "textboxPort").Text = "0";
+                Field<TextBox>(page, "textboxUserName").Text = FtpServer.User;
+                Field<PasswordBox>(page, "textboxPassword").Text = FtpServer.Password;
+                Click(d, Options.Lang[L.Button_Connect]);
+                Assert.True(d.Visible);
+                Field<TextBox>(page, "textboxPort").Text = Server.Port.ToString();
+                Click(d, Options.Lang[L.Button_Connect]);
+            });
+            try
+            {
+                Menu(L.Lang_1);
+                Assert.Contains(Options.Lang[L.PORT] + " :1-65535", Headless.Messages);
+                Until(() => Lists(_form.GetActiveView(), "site.txt"), "connected to the new site");
+                Assert.Equal(Server.Port, SiteManager.SiteSetting.SitesItem.Children.Last().Server.Port);
+            }
+            finally
+            {
+                SiteManager.SiteSetting.RootItem = before;
+                SiteManager.Save();
             }
         }
 
@@ -382,105 +385,87 @@ namespace FTPRush.Tests
         [Fact]
         public void TransferAndQueueASelectionBetweenPanes()
         {
-            using (var server = new FtpServer())
-            {
-                UploadSetup(server, "now.txt", "later.txt");
-                Select(Pane(true), "now.txt");
-                On(() => Field<ButtonMenuItem>(_form, "_transferCommand").PerformClick());
-                Until(() => File.Exists(Path.Combine(server.Root, "now.txt")), "transferred");
+            UploadSetup("now.txt", "later.txt");
+            Select(Pane(true), "now.txt");
+            On(() => Field<ButtonMenuItem>(_form, "_transferCommand").PerformClick());
+            Until(() => File.Exists(Path.Combine(Server.Root, "now.txt")) && !Tm.IsActive, "transferred");
 
-                Queue("later.txt");
-                Assert.False(File.Exists(Path.Combine(server.Root, "later.txt")));
-                Menu(L.Lang_30);
-                Until(() => File.Exists(Path.Combine(server.Root, "later.txt")) && Tm.GetQueueItems().Count == 0, "queue run");
-                Disconnect();
-            }
+            Queue("later.txt");
+            Assert.False(File.Exists(Path.Combine(Server.Root, "later.txt")));
+            On(() => Field<ButtonMenuItem>(_form, "_menuProcess").PerformClick());
+            Until(() => File.Exists(Path.Combine(Server.Root, "later.txt")) && Tm.GetQueueItems().Count == 0, "queue run");
         }
 
         [Fact]
         public void QueueViewRemovesExportsAndImports()
         {
-            using (var server = new FtpServer())
+            UploadSetup("queued.txt");
+            Queue("queued.txt");
+            var file = Path.Combine(TestEnvironment.NewFolder(), "queue.json");
+            Headless.FileAnswers.Enqueue(file);
+            Menu(L.Lang_9);
+            Assert.True(File.Exists(file));
+
+            var view = On(() => Field<BottomView>(_form, "_bottomView").GetQueuedFileView());
+            On(() =>
             {
-                UploadSetup(server, "queued.txt");
-                Queue("queued.txt");
-                var file = Path.Combine(TestEnvironment.NewFolder(), "queue.json");
-                Headless.FileAnswers.Enqueue(file);
-                Menu(L.Lang_9);
-                Assert.True(File.Exists(file));
+                Field<GridView>(view, "gridview").SelectedRow = 0;
+                Item(Field<ContextMenu>(view, "_contextMenu").Items, Options.Lang[L.REMOVE]).PerformClick();
+            });
+            Assert.Empty(Tm.GetQueueItems());
 
-                var view = On(() => Field<BottomView>(_form, "_bottomView").GetQueuedFileView());
-                On(() =>
-                {
-                    Field<GridView>(view, "gridview").SelectedRow = 0;
-                    Item(Field<ContextMenu>(view, "_contextMenu").Items, Options.Lang[L.REMOVE]).PerformClick();
-                });
-                Assert.Empty(Tm.GetQueueItems());
-
-                Headless.FileAnswers.Enqueue(file);
-                Menu(L.Lang_8);
-                Assert.EndsWith("queued.txt", Assert.Single(Tm.GetQueueItems()).SourceName);
-                On(() => Tm.StopAndRemoveAll());
-                Disconnect();
-            }
+            Headless.FileAnswers.Enqueue(file);
+            Menu(L.Lang_8);
+            Assert.EndsWith("queued.txt", Assert.Single(Tm.GetQueueItems()).SourceName);
         }
 
         [Fact]
         public void FailedTransferIsReset()
         {
-            using (var server = new FtpServer())
-            {
-                var folder = UploadSetup(server, "gone.txt");
-                Queue("gone.txt");
-                File.Delete(Path.Combine(folder, "gone.txt"));
-                Menu(L.Lang_30);
-                Until(() => Tm.GetFailedItems().Count == 1, "transfer failed");
+            var folder = UploadSetup("gone.txt");
+            Queue("gone.txt");
+            File.Delete(Path.Combine(folder, "gone.txt"));
+            On(() => Field<ButtonMenuItem>(_form, "_menuProcess").PerformClick());
+            Until(() => Tm.GetFailedItems().Count == 1, "transfer failed");
 
-                var view = On(() => Field<object>(Field<BottomView>(_form, "_bottomView"), "_failedTransferView"));
-                On(() =>
-                {
-                    Field<GridView>(view, "gridview").SelectedRow = 0;
-                    Item(Field<ContextMenu>(view, "_contextMenu").Items, Options.Lang[L.Reset]).PerformClick();
-                });
-                Assert.Empty(Tm.GetFailedItems());
-                Assert.EndsWith("gone.txt", Assert.Single(Tm.GetQueueItems()).SourceName);
-                On(() => Tm.StopAndRemoveAll());
-                Disconnect();
-            }
+            var view = On(() => Field<object>(Field<BottomView>(_form, "_bottomView"), "_failedTransferView"));
+            On(() =>
+            {
+                Field<GridView>(view, "gridview").SelectedRow = 0;
+                Item(Field<ContextMenu>(view, "_contextMenu").Items, Options.Lang[L.Reset]).PerformClick();
+            });
+            Assert.Empty(Tm.GetFailedItems());
+            Assert.EndsWith("gone.txt", Assert.Single(Tm.GetQueueItems()).SourceName);
         }
 
         [Fact]
         public void TargetExistsPromptAnswersThroughAskActionDialog()
         {
-            using (var server = new FtpServer())
+            UploadSetup("there.txt");
+            var action = Tm.LocalToServerAction;
+            Tm.LocalToServerAction = TargetExist.Ask;
+            try
             {
-                UploadSetup(server, "there.txt");
-                var action = Tm.LocalToServerAction;
-                Tm.LocalToServerAction = TargetExist.Ask;
-                try
+                var asked = false;
+                OnOpen("AskActionDialog", d =>
                 {
-                    OnOpen("AskActionDialog", d =>
-                    {
-                        Field<RadioButton>(d, "Skip").Checked = true;
-                        Click(d, Options.Lang[L.OK]);
-                    });
-                    Select(Pane(true), "there.txt");
-                    On(() => Field<ButtonMenuItem>(_form, "_transferCommand").PerformClick());
-                    Until(() => Tm.GetSkippedItems().Count > 0, "skipped by the answer");
-                    Assert.Equal("", File.ReadAllText(Path.Combine(server.Root, "there.txt")));
-                }
-                finally
-                {
-                    Tm.LocalToServerAction = action;
-                    Disconnect();
-                }
+                    asked = true;
+                    Field<RadioButton>(d, "Skip").Checked = true;
+                    Click(d, Options.Lang[L.OK]);
+                });
+                Select(Pane(true), "there.txt");
+                On(() => Field<ButtonMenuItem>(_form, "_transferCommand").PerformClick());
+                Until(() => Tm.GetSkippedItems().Count > 0, "skipped by the answer");
+                Assert.True(asked);
+                Assert.Equal("", File.ReadAllText(Path.Combine(Server.Root, "there.txt")));
+            }
+            finally
+            {
+                Tm.LocalToServerAction = action;
             }
         }
     }
-}
 
-namespace FTPRush.Tests
-{
     /// <summary>
     /// The built program as a child process with a folder of its own for settings and for its pipe
     /// (TMPDIR; short, as a socket's path must be); a second start hands it a script that quits.
