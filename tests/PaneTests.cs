@@ -58,16 +58,12 @@ namespace FTPRush.Tests
         /// A model made off xunit's SynchronizationContext, so its events are raised in order as
         /// they happen.
         /// </summary>
-        private static FileViewModel NewModel(bool isLocal)
-        {
-            return Task.Run(() => new FileViewModel(isLocal, true)).Result;
-        }
 
         private static async Task<FileViewModel> LoginFtp(FtpServer ftp, Action<Server> site = null)
         {
             var server = ftp.ToServer();
             site?.Invoke(server);
-            var model = NewModel(false);
+            var model = TestEnvironment.NewModel(false);
             await model.Login(server);
             return model;
         }
@@ -79,7 +75,7 @@ namespace FTPRush.Tests
             Directory.CreateDirectory(root + "b-dir");
             File.WriteAllText(root + "a.txt", "12345");
             File.WriteAllText(root + "c.txt", "1");
-            var model = NewModel(true);
+            var model = TestEnvironment.NewModel(true);
             var dirs = new List<string>();
             model.DirChangeEvent += (s, d) => dirs.Add(d);
             await model.Login(Server.Local);
@@ -124,7 +120,9 @@ namespace FTPRush.Tests
             var model = Task.Run(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(context);
-                return new FileViewModel(true, true);
+                var made = new FileViewModel(true, true);
+                SynchronizationContext.SetSynchronizationContext(null);
+                return made;
             }).Result;
             var seen = new List<SynchronizationContext>();
             model.ConnectEvent += (s, c) => seen.Add(SynchronizationContext.Current);
@@ -145,7 +143,7 @@ namespace FTPRush.Tests
                 server.DefaultLocalPath = "/tmp";
                 var site = new SiteItem { Name = "Box", Server = server };
                 SiteManager.SiteSetting.SitesItem.Children.Add(site);
-                var model = NewModel(false);
+                var model = TestEnvironment.NewModel(false);
                 string localPath = null;
                 bool? connected = null;
                 model.SetLocalPathEvent += (s, p) => localPath = p;
@@ -300,7 +298,7 @@ namespace FTPRush.Tests
             Options.Setting.FileFilters = new List<RushFileFilter> { new RushFileFilter { Mask = "([", IsRegex = true }, files, folders };
             try
             {
-                var local = NewModel(true);
+                var local = TestEnvironment.NewModel(true);
                 await local.Login(Server.Local);
                 Assert.Same(files, local.GetFileFilter("a.log", false));
                 Assert.Null(local.GetFileFilter("a.log", true));
@@ -343,7 +341,7 @@ namespace FTPRush.Tests
             try
             {
                 var watch = Stopwatch.StartNew();
-                var model = NewModel(false);
+                var model = TestEnvironment.NewModel(false);
                 await model.Login(new Server { Protocol = ServerProtocol.FTP, Host = "127.0.0.1", Port = FreePort() });
                 Assert.False(model.IsConnected);
                 Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(2));

@@ -21,15 +21,6 @@ namespace FTPRush.Tests
             _s3 = s3;
         }
 
-        private static async Task<FileViewModel> Pane(Server server, string dir = null)
-        {
-            var model = Task.Run(() => new FileViewModel(server.Protocol == ServerProtocol.Local, true)).Result;
-            await model.Login(server);
-            if (dir != null)
-                await model.ChangeDir(dir);
-            return model;
-        }
-
         private static async Task Transfer(FileViewModel from, string name, FileViewModel to)
         {
             var tm = TransferManager.Instance();
@@ -44,7 +35,7 @@ namespace FTPRush.Tests
         [Fact]
         public async Task BucketsFoldersAndFilesAreListedMadeTransferredRenamedAndDeleted()
         {
-            var s3 = await Pane(_s3.ToServer());
+            var s3 = await TestEnvironment.Pane(_s3.ToServer());
             Assert.Equal("/", s3.CurrentDir);
             Assert.Contains(s3.Items, i => i.Name == S3Server.Bucket && i.Dir);
 
@@ -56,10 +47,10 @@ namespace FTPRush.Tests
 
             var up = TestEnvironment.NewFolder();
             File.WriteAllText(Path.Combine(up, "a.txt"), "hello");
-            await Transfer(await Pane(Server.Local, up), "a.txt", s3);
+            await Transfer(await TestEnvironment.Pane(Server.Local, up), "a.txt", s3);
             Assert.Equal(5, s3.Items.Single(i => i.Name == "a.txt").Size);
 
-            var down = await Pane(Server.Local, TestEnvironment.NewFolder());
+            var down = await TestEnvironment.Pane(Server.Local, TestEnvironment.NewFolder());
             await Transfer(s3, "a.txt", down);
             Assert.Equal("hello", File.ReadAllText(down.CurrentDir + "a.txt"));
 
@@ -76,8 +67,8 @@ namespace FTPRush.Tests
             _s3.SignatureVersion2 = true;
             try
             {
-                Assert.False((await Pane(_s3.ToServer("wrong"))).IsConnected);
-                Assert.True((await Pane(_s3.ToServer())).IsConnected);
+                Assert.False((await TestEnvironment.Pane(_s3.ToServer("wrong"))).IsConnected);
+                Assert.True((await TestEnvironment.Pane(_s3.ToServer())).IsConnected);
             }
             finally
             {

@@ -16,15 +16,6 @@ namespace FTPRush.Tests
     /// </summary>
     public class SftpTests
     {
-        private static async Task<FileViewModel> Pane(Server server, string dir = null)
-        {
-            var model = Task.Run(() => new FileViewModel(server.Protocol == ServerProtocol.Local, true)).Result;
-            await model.Login(server);
-            if (dir != null)
-                await model.ChangeDir(dir);
-            return model;
-        }
-
         private static string[] Names(FileViewModel model)
         {
             return model.Items.Select(i => i.Name).ToArray();
@@ -39,7 +30,7 @@ namespace FTPRush.Tests
                 File.WriteAllText(Path.Combine(ssh.Root, "docs", "old", "a.txt"), "abc");
                 var server = ssh.ToServer();
                 server.DefaultRemotePath = ssh.Root + "/docs";
-                var pane = await Pane(server);
+                var pane = await TestEnvironment.Pane(server);
                 Assert.Equal(ssh.Root + "/docs/", pane.CurrentDir);
                 Assert.Equal(new[] { "..", "old" }, Names(pane));
 
@@ -67,13 +58,13 @@ namespace FTPRush.Tests
             {
                 var server = ssh.ToServer();
                 server.Password = "wrong";
-                Assert.False((await Pane(server)).IsConnected);
+                Assert.False((await TestEnvironment.Pane(server)).IsConnected);
 
                 var key = new SFTPKeyFile { Path = ssh.KeyFile, Password = SshServer.KeyPassphrase };
                 Options.Setting.SFTPKeyFiles.Add(key);
                 try
                 {
-                    var pane = await Pane(server);
+                    var pane = await TestEnvironment.Pane(server);
                     Assert.True(pane.IsConnected);
                     Assert.Equal(ssh.Root + "/", pane.CurrentDir);
                     await pane.Close();
@@ -110,9 +101,9 @@ namespace FTPRush.Tests
             using (var ssh = new SshServer())
             using (var ftp = new FtpServer())
             {
-                var localPane = await Pane(Server.Local, local);
-                var sftp = await Pane(ssh.ToServer());
-                var ftpPane = await Pane(ftp.ToServer(), "/");
+                var localPane = await TestEnvironment.Pane(Server.Local, local);
+                var sftp = await TestEnvironment.Pane(ssh.ToServer());
+                var ftpPane = await TestEnvironment.Pane(ftp.ToServer(), "/");
                 await Transfer(localPane, "tree/", sftp);
                 AssertTree(Path.Combine(ssh.Root, "tree"));
 
@@ -123,7 +114,7 @@ namespace FTPRush.Tests
                 AssertTree(Path.Combine(ssh.Root, "back", "tree"));
 
                 var target = TestEnvironment.NewFolder();
-                await Transfer(sftp, "back/", await Pane(Server.Local, target));
+                await Transfer(sftp, "back/", await TestEnvironment.Pane(Server.Local, target));
                 AssertTree(Path.Combine(target, "back", "tree"));
                 await sftp.Close();
                 await ftpPane.Close();

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using FTPRushCore.Models;
+using FTPRushCore.ViewModels;
 
 // The core keeps global state (settings, the transfer queue), so tests run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -34,6 +38,36 @@ namespace FTPRush.Tests
             var folder = Path.Combine(ConfigHome, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+    
+        /// <summary>
+        /// A pane's view model made with no SynchronizationContext, so that it raises its events
+        /// at once (a Task.Run's Result may run inline on xunit's context).
+        /// </summary>
+        public static FileViewModel NewModel(bool isLocal)
+        {
+            var old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return new FileViewModel(isLocal, true);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(old);
+            }
+        }
+
+        /// <summary>
+        /// A pane logged in to the server, in dir when given.
+        /// </summary>
+        public static async Task<FileViewModel> Pane(Server server, string dir = null)
+        {
+            var model = NewModel(server.Protocol == ServerProtocol.Local);
+            await model.Login(server);
+            if (dir != null)
+                await model.ChangeDir(dir);
+            return model;
         }
     }
 }

@@ -85,14 +85,6 @@ namespace FTPRush.Tests
             Rush.Initialize(_oldGui, Rush.MainWindowHelper);
         }
 
-        private static async Task<FileViewModel> Pane(Server server, string dir)
-        {
-            var model = Task.Run(() => new FileViewModel(server.Protocol == ServerProtocol.Local, true)).Result;
-            await model.Login(server);
-            await model.ChangeDir(dir);
-            return model;
-        }
-
         private async Task Idle()
         {
             for (int i = 0; i < 400 && (_tm.IsActive || _tm.GetActiveTransfer() > 0); i++)
@@ -123,8 +115,8 @@ namespace FTPRush.Tests
             using (var ftp = new FtpServer())
             using (var ftp2 = new FtpServer())
             {
-                var localPane = await Pane(Server.Local, local);
-                var remote = await Pane(ftp.ToServer(), "/");
+                var localPane = await TestEnvironment.Pane(Server.Local, local);
+                var remote = await TestEnvironment.Pane(ftp.ToServer(), "/");
                 await localPane.TraverseDir(new List<string> { "tree/" }, remote, null, false);
                 await Idle();
                 AssertTree(Path.Combine(ftp.Root, "tree"));
@@ -135,14 +127,14 @@ namespace FTPRush.Tests
 
                 var target = TestEnvironment.NewFolder();
                 Directory.CreateDirectory(Path.Combine(target, "into"));
-                var targetPane = await Pane(Server.Local, target);
+                var targetPane = await TestEnvironment.Pane(Server.Local, target);
                 await remote.TraverseDir(new List<string> { "tree/" }, targetPane, targetPane.CurrentDir + "into/", false);
                 await Idle();
                 AssertTree(Path.Combine(target, "into", "tree"));
                 Assert.Equal(down + 2, _tm.Local_Server_File);
 
                 _setting.DirectFXP = false;
-                await remote.TraverseDir(new List<string> { "tree/" }, await Pane(ftp2.ToServer(), "/"), null, false);
+                await remote.TraverseDir(new List<string> { "tree/" }, await TestEnvironment.Pane(ftp2.ToServer(), "/"), null, false);
                 await Idle();
                 AssertTree(Path.Combine(ftp2.Root, "tree"));
                 Assert.Equal(relayed + 2, _tm.Server_Server_File);
@@ -163,8 +155,8 @@ namespace FTPRush.Tests
                 using (var ftp2 = new FtpServer())
                 {
                     File.WriteAllText(Path.Combine(ftp.Root, "f.txt"), "fxp");
-                    var from = await Pane(ftp.ToServer(), "/");
-                    from.TransferFile("f.txt", await Pane(ftp2.ToServer(), "/"), null, false);
+                    var from = await TestEnvironment.Pane(ftp.ToServer(), "/");
+                    from.TransferFile("f.txt", await TestEnvironment.Pane(ftp2.ToServer(), "/"), null, false);
                     await Idle();
                     Assert.Equal("fxp", File.ReadAllText(Path.Combine(ftp2.Root, "f.txt")));
                 }
@@ -206,8 +198,8 @@ namespace FTPRush.Tests
             using (var ftp = new FtpServer())
             {
                 var server = ftp.ToServer();
-                var localPane = await Pane(Server.Local, local);
-                var remote = await Pane(server, "/");
+                var localPane = await TestEnvironment.Pane(Server.Local, local);
+                var remote = await TestEnvironment.Pane(server, "/");
                 foreach (var c in cases)
                 {
                     File.WriteAllText(Path.Combine(ftp.Root, "f.txt"), c.existing);
@@ -241,8 +233,8 @@ namespace FTPRush.Tests
             var file = Path.Combine(local, "queue.json");
             using (var ftp = new FtpServer())
             {
-                var localPane = await Pane(Server.Local, local);
-                localPane.TransferFile("q.txt", await Pane(ftp.ToServer(), "/"), null, true);
+                var localPane = await TestEnvironment.Pane(Server.Local, local);
+                localPane.TransferFile("q.txt", await TestEnvironment.Pane(ftp.ToServer(), "/"), null, true);
                 Assert.True(_tm.HasQueueItem);
                 Assert.False(_tm.IsActive);
                 _tm.SaveQueue(file);

@@ -17,13 +17,6 @@ namespace FTPRush.Tests
     /// </summary>
     public class WebDavTests
     {
-        private static async Task<FileViewModel> Login(Server server)
-        {
-            var model = await Task.Run(() => new FileViewModel(false, true));
-            await model.Login(server);
-            return model;
-        }
-
         [Theory]
         [InlineData(ServerProtocol.WebDAV)]
         [InlineData(ServerProtocol.OwnCloud)]
@@ -31,7 +24,7 @@ namespace FTPRush.Tests
         {
             using (var dav = new WebDavServer(protocol))
             {
-                var model = await Login(dav.ToServer());
+                var model = await TestEnvironment.Pane(dav.ToServer());
                 await model.CreateDirectory("new folder/");
                 await model.CreateDirectory("new folder/inner/");
                 await model.ChangeDir("new folder");
@@ -64,9 +57,9 @@ namespace FTPRush.Tests
             using (var dav = new WebDavServer(protocol))
             using (var ftp = new FtpServer())
             {
-                var localPane = await Login(Server.Local);
+                var localPane = await TestEnvironment.Pane(Server.Local);
                 await localPane.ChangeDir(local);
-                var remote = await Login(dav.ToServer());
+                var remote = await TestEnvironment.Pane(dav.ToServer());
                 localPane.TransferFile("up.txt", remote, null, false);
                 await Idle(tm);
                 Assert.Equal("hello world", File.ReadAllText(Path.Combine(dav.Root, "up.txt")));
@@ -84,7 +77,7 @@ namespace FTPRush.Tests
                 }
                 Assert.Equal("HELLO world", File.ReadAllText(Path.Combine(local, "down.txt")));
 
-                remote.TransferFile("down.txt", await Login(ftp.ToServer()), null, false);
+                remote.TransferFile("down.txt", await TestEnvironment.Pane(ftp.ToServer()), null, false);
                 await Idle(tm);
                 Assert.Equal("hello world", File.ReadAllText(Path.Combine(ftp.Root, "down.txt")));
 
@@ -109,13 +102,13 @@ namespace FTPRush.Tests
             {
                 // As quick connect builds it: HTTP, encryption item 0.
                 var server = new Server { Protocol = ServerProtocol.HTTP, UseHTTPS = false, Host = "127.0.0.1", Port = dav.Port, Username = WebDavServer.User, Password = WebDavServer.Password };
-                var model = await Login(server);
+                var model = await TestEnvironment.Pane(server);
                 Assert.True(model.IsConnected);
                 Assert.Equal("/", model.CurrentDir);
 
                 server.Password = "wrong";
                 var watch = Stopwatch.StartNew();
-                model = await Login(server);
+                model = await TestEnvironment.Pane(server);
                 Assert.False(model.IsConnected);
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(Options.Setting.ConnectionDelay));
             }
