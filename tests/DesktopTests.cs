@@ -23,7 +23,7 @@ namespace FTPRush.Tests
     /// The program's own forms on the headless platform: one application and one main window for
     /// the whole run, on a UI thread of their own; tests act through Invoke and the driver.
     /// </summary>
-    public class DesktopTests : IDisposable
+    public partial class DesktopTests : IDisposable
     {
         static MainForm _form;
         FtpServer _server;
