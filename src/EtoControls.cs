@@ -52,9 +52,13 @@ namespace FTPRushDesktop
     public class DocumentControl : Eto.Forms.DocumentControl
     {
         /// <summary>
-        /// The menu a right click on a tab opens.
+        /// The menu a right click on a tab opens: the control's context menu.
         /// </summary>
-        public ContextMenu TabMenu { get; set; }
+        public ContextMenu TabMenu
+        {
+            get { return ContextMenu; }
+            set { ContextMenu = value; }
+        }
 
         /// <summary>
         /// Draws the tab strip in the dark theme's colours.

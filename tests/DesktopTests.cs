@@ -282,11 +282,14 @@ namespace FTPRush.Tests
         public void TabsOpenAndClose()
         {
             Menu(L.Lang_2);
-            Assert.Equal(2, On(() => _form.tabControl.Pages.Count));
-            Assert.Equal(1, On(() => _form.tabControl.SelectedIndex));
-            var close = On(() => Field<ButtonMenuItem>(_form, "_closeTabCommand"));
-            On(() => close.PerformClick());
+            var tabMenu = On(() => _form.tabControl.ContextMenu);
+            On(() => Item(tabMenu.Items, Options.Lang[L.Lang_2]).PerformClick());
+            Assert.Equal(3, On(() => _form.tabControl.Pages.Count));
+            Assert.Equal(2, On(() => _form.tabControl.SelectedIndex));
+            On(() => _form.tabControl.SelectedIndex = 1);
+            On(() => Item(tabMenu.Items, Options.Lang[L.Lang_4]).PerformClick());
             Assert.Equal(1, On(() => _form.tabControl.Pages.Count));
+            var close = On(() => Field<ButtonMenuItem>(_form, "_closeTabCommand"));
             On(() => close.PerformClick());
             Assert.Equal(1, On(() => _form.tabControl.Pages.Count));
         }
