@@ -9,13 +9,11 @@ namespace FTPRush.Tests
     /// <summary>
     /// Real FTP server (Debian python3-pyftpdlib) on a free loopback port with a temp root folder.
     /// </summary>
-    public sealed class FtpServer : IDisposable
+    public sealed class FtpServer : ServerProcess
     {
         public const string User = "rush";
         public const string Password = "secret";
 
-        private readonly Process _process;
-        private readonly string _folder;
         private readonly FTPEnryptMode _mode;
 
         /// <summary>
@@ -24,20 +22,19 @@ namespace FTPRush.Tests
         public FtpServer(FTPEnryptMode mode = FTPEnryptMode.None)
         {
             _mode = mode;
-            _folder = TestEnvironment.NewFolder();
-            Root = Path.Combine(_folder, "root");
+            Root = Path.Combine(Folder, "root");
             Directory.CreateDirectory(Root);
             var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Servers", "ftpserver.py");
-            _process = Process.Start(new ProcessStartInfo("/usr/bin/python3",
+            Process = Process.Start(new ProcessStartInfo("/usr/bin/python3",
                 $"\"{script}\" \"{Root}\" {User} {Password} {mode.ToString().ToLowerInvariant()}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
-            _process.ErrorDataReceived += (s, e) => { };
-            _process.BeginErrorReadLine();
-            var line = _process.StandardOutput.ReadLine();
+            Process.ErrorDataReceived += (s, e) => { };
+            Process.BeginErrorReadLine();
+            var line = Process.StandardOutput.ReadLine();
             if (line == null || !line.StartsWith("PORT "))
             {
                 Dispose();
@@ -64,27 +61,6 @@ namespace FTPRush.Tests
                 Password = Password,
                 FTPEnryptMode = _mode
             };
-        }
-
-        public void Dispose()
-        {
-            try
-            {
-                if (!_process.HasExited)
-                    _process.Kill();
-                _process.WaitForExit();
-            }
-            catch (InvalidOperationException)
-            {
-            }
-            _process.Dispose();
-            try
-            {
-                Directory.Delete(_folder, true);
-            }
-            catch (IOException)
-            {
-            }
         }
     }
 }

@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using FTPRushCore.Models;
@@ -13,20 +11,15 @@ namespace FTPRush.Tests
     /// A real proxy on a free loopback port: Debian's microsocks (SOCKS5) or tinyproxy (HTTP
     /// CONNECT). Output holds what it logged, one line each connection it carried.
     /// </summary>
-    public sealed class ProxyServer : IDisposable
+    public sealed class ProxyServer : ServerProcess
     {
-        private readonly Process _process;
         private readonly ConcurrentQueue<string> _output = new ConcurrentQueue<string>();
-        private readonly string _config;
         private readonly ProxyType _type;
 
         public ProxyServer(ProxyType type)
         {
             _type = type;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = FreePort();
             string file, args;
             if (type == ProxyType.SOCKS5)
             {
@@ -35,21 +28,21 @@ namespace FTPRush.Tests
             }
             else
             {
-                _config = Path.GetTempFileName();
-                File.WriteAllText(_config, $"Port {Port}\nListen 127.0.0.1\nTimeout 60\nLogLevel Connect\n");
+                var config = Path.Combine(Folder, "tinyproxy.conf");
+                File.WriteAllText(config, $"Port {Port}\nListen 127.0.0.1\nTimeout 60\nLogLevel Connect\n");
                 file = "tinyproxy";
-                args = $"-d -c \"{_config}\"";
+                args = $"-d -c \"{config}\"";
             }
-            _process = Process.Start(new ProcessStartInfo(file, args)
+            Process = Process.Start(new ProcessStartInfo(file, args)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
-            _process.OutputDataReceived += (s, e) => _output.Enqueue(e.Data);
-            _process.ErrorDataReceived += (s, e) => _output.Enqueue(e.Data);
-            _process.BeginOutputReadLine();
-            _process.BeginErrorReadLine();
+            Process.OutputDataReceived += (s, e) => _output.Enqueue(e.Data);
+            Process.ErrorDataReceived += (s, e) => _output.Enqueue(e.Data);
+            Process.BeginOutputReadLine();
+            Process.BeginErrorReadLine();
             for (int i = 0; ; i++)
             {
                 try
@@ -71,16 +64,6 @@ namespace FTPRush.Tests
         public Proxy ToProxy()
         {
             return new Proxy { Name = "test", Host = "127.0.0.1", Port = Port, Type = _type };
-        }
-
-        public void Dispose()
-        {
-            if (!_process.HasExited)
-                _process.Kill();
-            _process.WaitForExit();
-            _process.Dispose();
-            if (_config != null)
-                File.Delete(_config);
         }
     }
 }

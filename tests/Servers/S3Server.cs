@@ -14,22 +14,19 @@ namespace FTPRush.Tests
     /// S3 stand-in (npm s3rver) on a free loopback port with a temp data folder, holding the
     /// bucket Bucket; the process's AWS_ENDPOINT_URL_S3 points the SDK at it while it runs.
     /// </summary>
-    public sealed class S3Server : IDisposable
+    public sealed class S3Server : ServerProcess
     {
         public const string AccessKey = "S3RVER";
         public const string SecretKey = "S3RVER";
         public const string Bucket = "rush-bucket";
         private const string EndpointVariable = "AWS_ENDPOINT_URL_S3";
 
-        private readonly Process _process;
-        private readonly string _folder;
         private readonly string _oldEndpoint = Environment.GetEnvironmentVariable(EndpointVariable);
         private readonly S3rverPipeline _pipeline = new S3rverPipeline();
 
         public S3Server()
         {
-            _folder = TestEnvironment.NewFolder();
-            var start = new ProcessStartInfo("s3rver", $"-d \"{_folder}\" -a 127.0.0.1 -p 0 -s")
+            var start = new ProcessStartInfo("s3rver", $"-d \"{Folder}\" -a 127.0.0.1 -p 0 -s")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -37,14 +34,14 @@ namespace FTPRush.Tests
             };
             // Its continuation tokens (lists cut short) use DES, which Node keeps in the legacy provider.
             start.EnvironmentVariables["NODE_OPTIONS"] = "--openssl-legacy-provider";
-            _process = Process.Start(start);
-            _process.ErrorDataReceived += (s, e) => { };
-            _process.BeginErrorReadLine();
+            Process = Process.Start(start);
+            Process.ErrorDataReceived += (s, e) => { };
+            Process.BeginErrorReadLine();
             // It prints an empty line first.
             string line;
             do
             {
-                line = _process.StandardOutput.ReadLine();
+                line = Process.StandardOutput.ReadLine();
             } while (line == string.Empty);
             if (line == null || !line.StartsWith("S3rver listening on "))
             {
@@ -75,27 +72,11 @@ namespace FTPRush.Tests
             return new Server { Protocol = ServerProtocol.AmazonS3, Username = AccessKey, Password = secretKey };
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             RuntimePipelineCustomizerRegistry.Instance.Deregister(_pipeline.UniqueName);
             Environment.SetEnvironmentVariable(EndpointVariable, _oldEndpoint);
-            try
-            {
-                if (!_process.HasExited)
-                    _process.Kill();
-                _process.WaitForExit();
-            }
-            catch (InvalidOperationException)
-            {
-            }
-            _process.Dispose();
-            try
-            {
-                Directory.Delete(_folder, true);
-            }
-            catch (IOException)
-            {
-            }
+            base.Dispose();
         }
 
         /// <summary>

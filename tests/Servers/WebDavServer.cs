@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using FTPRushCore.Models;
@@ -12,54 +11,48 @@ namespace FTPRush.Tests
     /// Real WebDAV server (Debian apache2, mod_dav_fs, basic authentication) on a free loopback
     /// port, serving a temp root folder at "/", or for OwnCloud at /remote.php/webdav only.
     /// </summary>
-    public sealed class WebDavServer : IDisposable
+    public sealed class WebDavServer : ServerProcess
     {
         public const string User = "rush";
         public const string Password = "secret";
 
-        private readonly Process _process;
-        private readonly string _folder;
         private readonly ServerProtocol _protocol;
 
         public WebDavServer(ServerProtocol protocol = ServerProtocol.WebDAV)
         {
             _protocol = protocol;
-            _folder = TestEnvironment.NewFolder();
-            Root = Path.Combine(_folder, "root");
+            Root = Path.Combine(Folder, "root");
             Directory.CreateDirectory(Root);
-            var documentRoot = protocol == ServerProtocol.OwnCloud ? Directory.CreateDirectory(Path.Combine(_folder, "www")).FullName : Root;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Run("htpasswd", $"-cb \"{_folder}/htpasswd\" {User} {Password}");
+            var documentRoot = protocol == ServerProtocol.OwnCloud ? Directory.CreateDirectory(Path.Combine(Folder, "www")).FullName : Root;
+            Port = FreePort();
+            Run("htpasswd", $"-cb \"{Folder}/htpasswd\" {User} {Password}");
             // Apache refuses to serve as root: it then serves as www-data, which owns the folder.
             bool asRoot = Environment.UserName == "root";
             if (asRoot)
-                Run("chown", $"-R www-data:www-data \"{_folder}\"");
+                Run("chown", $"-R www-data:www-data \"{Folder}\"");
             var modules = "";
             foreach (var module in new[] { "mpm_prefork", "authz_core", "authn_core", "authn_file", "auth_basic", "authz_user", "alias", "dav", "dav_fs" })
                 modules += $"LoadModule {module}_module /usr/lib/apache2/modules/mod_{module}.so\n";
-            File.WriteAllText(Path.Combine(_folder, "httpd.conf"), modules + $@"
+            File.WriteAllText(Path.Combine(Folder, "httpd.conf"), modules + $@"
 {(asRoot ? "User www-data\nGroup www-data" : "")}
 ServerName 127.0.0.1
 Listen 127.0.0.1:{Port}
-PidFile ""{_folder}/httpd.pid""
-ErrorLog ""{_folder}/error.log""
-DefaultRuntimeDir ""{_folder}""
-DAVLockDB ""{_folder}/davlock""
+PidFile ""{Folder}/httpd.pid""
+ErrorLog ""{Folder}/error.log""
+DefaultRuntimeDir ""{Folder}""
+DAVLockDB ""{Folder}/davlock""
 DocumentRoot ""{documentRoot}""
 Alias /remote.php/webdav ""{Root}""
 <Directory ""{Root}"">
     DAV On
     AuthType Basic
     AuthName WebDAV
-    AuthUserFile ""{_folder}/htpasswd""
+    AuthUserFile ""{Folder}/htpasswd""
     Require valid-user
 </Directory>
 ");
             // Its own session: apache stops by signalling its whole process group.
-            _process = Process.Start(new ProcessStartInfo("setsid", $"/usr/sbin/apache2 -DFOREGROUND -f \"{_folder}/httpd.conf\"") { UseShellExecute = false });
+            Process = Process.Start(new ProcessStartInfo("setsid", $"/usr/sbin/apache2 -DFOREGROUND -f \"{Folder}/httpd.conf\"") { UseShellExecute = false });
             for (int i = 0; ; i++)
             {
                 try
@@ -67,7 +60,7 @@ Alias /remote.php/webdav ""{Root}""
                     using (new TcpClient("127.0.0.1", Port))
                         break;
                 }
-                catch (SocketException) when (i < 100 && !_process.HasExited)
+                catch (SocketException) when (i < 100 && !Process.HasExited)
                 {
                     Thread.Sleep(100);
                 }
@@ -91,26 +84,11 @@ Alias /remote.php/webdav ""{Root}""
             return new Server { Protocol = _protocol, Host = "127.0.0.1", Port = Port, Username = User, Password = Password };
         }
 
-        private static void Run(string file, string arguments)
-        {
-            using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true }))
-                process.WaitForExit();
-        }
-
-        public void Dispose()
+        protected override void Stop()
         {
             // SIGTERM: the parent stops its children too.
-            if (!_process.HasExited)
-                Run("kill", _process.Id.ToString());
-            _process.WaitForExit();
-            _process.Dispose();
-            try
-            {
-                Directory.Delete(_folder, true);
-            }
-            catch (IOException)
-            {
-            }
+            if (!Process.HasExited)
+                Run("kill", Process.Id.ToString());
         }
     }
 }
