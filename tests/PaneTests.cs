@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -271,7 +269,7 @@ namespace FTPRush.Tests
             {
                 try
                 {
-                    setting.ProxyServers = new List<Proxy> { new Proxy { Host = "127.0.0.1", Port = FreePort() }, proxy.ToProxy() };
+                    setting.ProxyServers = new List<Proxy> { new Proxy { Host = "127.0.0.1", Port = ServerProcess.FreePort() }, proxy.ToProxy() };
                     setting.ByPassLocalAddress = false;
                     var model = await LoginFtp(ftp, s => s.ProxyServerIndex = 3);
                     Assert.True(model.IsConnected);
@@ -342,7 +340,7 @@ namespace FTPRush.Tests
             {
                 var watch = Stopwatch.StartNew();
                 var model = TestEnvironment.NewModel(false);
-                await model.Login(new Server { Protocol = ServerProtocol.FTP, Host = "127.0.0.1", Port = FreePort() });
+                await model.Login(new Server { Protocol = ServerProtocol.FTP, Host = "127.0.0.1", Port = ServerProcess.FreePort() });
                 Assert.False(model.IsConnected);
                 Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(2));
             }
@@ -351,15 +349,6 @@ namespace FTPRush.Tests
                 setting.ConnectionRetryNum = retries;
                 setting.ConnectionDelay = delay;
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

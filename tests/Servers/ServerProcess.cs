@@ -15,7 +15,7 @@ namespace FTPRush.Tests
 
         protected Process Process { get; set; }
 
-        protected static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
