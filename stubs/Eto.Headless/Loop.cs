@@ -19,21 +19,27 @@ namespace Eto.Headless
 
         internal static bool OnUiThread => ui == null || ui == Thread.CurrentThread;
 
-        /// <summary>The Application's handler was made: its thread is the UI thread until Run says otherwise.</summary>
-        internal static void Attach(State app) { App = app; ui = Thread.CurrentThread; Quitting = false; }
+        static readonly UiContext context = new UiContext();
+
+        /// <summary>
+        /// The Application's handler was made: its thread is the UI thread until Run says otherwise,
+        /// and, as on a real platform, `await` there comes back to the loop from now on.
+        /// </summary>
+        internal static void Attach(State app)
+        {
+            App = app;
+            ui = Thread.CurrentThread;
+            Quitting = false;
+            SynchronizationContext.SetSynchronizationContext(context);
+        }
 
         internal static void Run()
         {
             ui = Thread.CurrentThread;
             Quitting = false;
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new UiContext());
-            try
-            {
-                App.Raise("OnInitialized", EventArgs.Empty);
-                Pump(() => Quitting, null);
-            }
-            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+            SynchronizationContext.SetSynchronizationContext(context);
+            App.Raise("OnInitialized", EventArgs.Empty);
+            Pump(() => Quitting, null);
         }
 
         /// <summary>Raises Terminating on the UI thread; unless cancelled, every pump returns.</summary>
