@@ -76,6 +76,30 @@ namespace FTPRushDesktop
             base.PageClosed += (sender, e) => PageClosed?.Invoke(this, e as DocumentPageEventArgs ?? new DocumentPageEventArgs(e.Page));
         }
 
+        static readonly object callback = new Callback();
+
+        protected override object GetCallback() => callback;
+
+        /// <summary>
+        /// Raises PageDoubleClicked: a double-click on half a tab, e.Index.
+        /// </summary>
+        protected virtual void OnPageDoubleClicked(DocumentPageEventArgs e) => PageDoubleClicked?.Invoke(this, e);
+
+        /// <summary>
+        /// Raises AddPageClicked: a click on the tab strip's "+".
+        /// </summary>
+        protected virtual void OnAddPageClicked(EventArgs e) => AddPageClicked?.Invoke(this, e);
+
+        /// <summary>
+        /// The calls a platform makes: Eto's own, and the two above.
+        /// </summary>
+        protected new class Callback : Eto.Forms.DocumentControl.Callback
+        {
+            public void OnPageDoubleClicked(DocumentControl widget, DocumentPageEventArgs e) => widget.OnPageDoubleClicked(e);
+
+            public void OnAddPageClicked(DocumentControl widget, EventArgs e) => widget.OnAddPageClicked(e);
+        }
+
         /// <summary>
         /// Closes the page as its close button does.
         /// </summary>

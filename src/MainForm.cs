@@ -1928,9 +1928,7 @@ namespace FTPRushDesktop
 			};
 
 			var noSaveTimestampCommand = new CheckCommand() { MenuText = Options.Lang[L.Lang_35] };
-			noSaveTimestampCommand.Executed += (sender, e) => { Options.Setting.PreserveTimeStamps = !Options.Setting.PreserveTimeStamps; };
-			// Two-way binding keeps the check mark in step with the setting. The Executed handler
-			// also flips the setting.
+			// Two-way binding keeps the check mark in step with the setting.
 			noSaveTimestampCommand.Bind(c => c.Checked, Options.Setting, t => t.PreserveTimeStamps, DualBindingMode.TwoWay);
 
 			var refreshCommand = new Command() { MenuText = Options.Lang[L.Lang_17], Shortcut = Keys.F5 };

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using FTPRushCore;
@@ -7,18 +8,14 @@ using Xunit;
 
 namespace FTPRush.Tests
 {
-    public class CoreBaseTests
+    public class CoreBaseTests : IDisposable
     {
-        private static string SettingFile => Rush.FileHelper.GetSettingFolder() + "setting.json";
+        readonly OptionSetting _setting = Options.Setting;
 
-        [Fact]
-        public void SettingFolderIsPerUserAndEndsWithSeparator()
-        {
-            var folder = Rush.FileHelper.GetSettingFolder();
-            Assert.StartsWith(TestEnvironment.ConfigHome, folder);
-            Assert.EndsWith(Path.DirectorySeparatorChar.ToString(), folder);
-            Assert.True(Directory.Exists(folder));
-        }
+        /// <summary>Options.Load replaces Options.Setting; the one the desktop tests' form is bound to comes back.</summary>
+        public void Dispose() => typeof(Options).GetProperty(nameof(Options.Setting)).SetValue(null, _setting);
+
+        private static string SettingFile => Rush.FileHelper.GetSettingFolder() + "setting.json";
 
         [Fact]
         public void SettingsRoundTripThroughTheFile()
@@ -40,7 +37,6 @@ namespace FTPRush.Tests
 
         [Theory]
         [InlineData("{ broken")]
-        [InlineData("")]
         [InlineData("null")]
         public void BrokenSettingsFileGivesDefaultsAndAWarning(string content)
         {

@@ -60,7 +60,9 @@ namespace FTPRush.Tests
             });
             Until(() => !Pane(true).GetRemoteViewModel().IsConnected && !Pane(false).GetRemoteViewModel().IsConnected, "disconnected");
             _server?.Dispose();
+            var errors = Headless.Errors.ToList();
             Headless.Reset();
+            Assert.Empty(errors);
         }
 
         static void On(Action action) => Application.Instance.Invoke(action);
@@ -111,13 +113,14 @@ namespace FTPRush.Tests
         }
 
         /// <summary>The first leaf menu item with this text.</summary>
-        static ButtonMenuItem Item(IEnumerable<MenuItem> items, string text)
+        static MenuItem Item(IEnumerable<MenuItem> items, string text)
         {
-            foreach (var item in items.OfType<ButtonMenuItem>())
+            foreach (var item in items)
             {
-                if (item.Text == text && item.Items.Count == 0)
+                var sub = (item as ButtonMenuItem)?.Items;
+                if (item.Text == text && (sub == null || sub.Count == 0))
                     return item;
-                var found = Item(item.Items, text);
+                var found = sub == null ? null : Item(sub, text);
                 if (found != null)
                     return found;
             }
@@ -170,10 +173,10 @@ namespace FTPRush.Tests
         static void DoubleClick(FileView pane, string name) => On(() =>
             Headless.Raise(Grid(pane), "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Primary, Keys.None, new PointF(5, Row(pane, name) * 20 + 5))));
 
-        /// <summary>Logs the pane in to the server and waits for its listing.</summary>
-        void Connect(bool first, string expected)
+        /// <summary>Logs the pane in to the server (the fixture's when none is given) and waits for its listing.</summary>
+        void Connect(bool first, string expected, Server server = null)
         {
-            var server = Server.ToServer();
+            server = server ?? Server.ToServer();
             On(() => { Pane(first).SetLocalMode(false); Pane(first).GetRemoteViewModel().Login(server); });
             Until(() => Pane(first).GetViewModel().IsConnected && !Pane(first).GetViewModel().IsActioning && Lists(Pane(first), expected), "remote listing");
         }
@@ -225,6 +228,7 @@ namespace FTPRush.Tests
         {
             var folder = TestEnvironment.NewFolder();
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
+            Directory.CreateDirectory(Path.Combine(folder, "sub", "empty"));
             File.WriteAllText(Path.Combine(folder, "sub", "inner.txt"), "");
             On(() =>
             {
@@ -236,6 +240,12 @@ namespace FTPRush.Tests
             Until(() => Lists(Pane(true), "sub"), "typed path");
             DoubleClick(Pane(true), "sub");
             Until(() => Lists(Pane(true), "inner.txt"), "folder opened");
+            Select(Pane(true), "inner.txt");
+            Select(Pane(true), "empty");
+            On(() => Headless.Raise(Grid(Pane(true)), "OnKeyDown", new KeyEventArgs(Keys.Enter, KeyEventType.KeyDown)));
+            Until(() => !Lists(Pane(true), "inner.txt") && !Pane(true).GetViewModel().IsActioning, "empty folder opened");
+            On(() => Pane(true).UpDir());
+            Until(() => Lists(Pane(true), "inner.txt"), "back up");
             On(() => Pane(true).UpDir());
             Until(() => Lists(Pane(true), "sub"), "parent folder");
 
@@ -284,14 +294,64 @@ namespace FTPRush.Tests
             Menu(L.Lang_2);
             var tabMenu = On(() => _form.tabControl.ContextMenu);
             On(() => Item(tabMenu.Items, Options.Lang[L.Lang_2]).PerformClick());
-            Assert.Equal(3, On(() => _form.tabControl.Pages.Count));
-            Assert.Equal(2, On(() => _form.tabControl.SelectedIndex));
+            On(() => Headless.Raise(_form.tabControl, "OnAddPageClicked", EventArgs.Empty));
+            Assert.Equal(4, On(() => _form.tabControl.Pages.Count));
+            Assert.Equal(3, On(() => _form.tabControl.SelectedIndex));
             On(() => _form.tabControl.SelectedIndex = 1);
             On(() => Item(tabMenu.Items, Options.Lang[L.Lang_4]).PerformClick());
             Assert.Equal(1, On(() => _form.tabControl.Pages.Count));
             var close = On(() => Field<ButtonMenuItem>(_form, "_closeTabCommand"));
             On(() => close.PerformClick());
             Assert.Equal(1, On(() => _form.tabControl.Pages.Count));
+
+            // a double-click on the second half of the tab opens the site manager on that pane's site
+            var site = new SiteItem { Name = "tab", Server = Server.ToServer() };
+            SiteManager.SiteSetting.SitesItem.Children.Add(site);
+            try
+            {
+                File.WriteAllText(Path.Combine(Server.Root, "tab.txt"), "");
+                Connect(false, "tab.txt", site.Server);
+                object shown = null;
+                OnOpen<SiteManagerDialog>(d =>
+                {
+                    shown = Field<object>(Field<TreeGridView>(d, "leftview").SelectedItem, "SiteItem");
+                    d.Close();
+                });
+                On(() => Headless.Raise(_form.tabControl, "OnPageDoubleClicked", new FTPRushDesktop.DocumentPageEventArgs(_form.tabControl.SelectedPage, 1)));
+                Assert.Same(site, shown);
+            }
+            finally
+            {
+                SiteManager.SiteSetting.SitesItem.Children.Remove(site);
+            }
+        }
+
+        /// <summary>A cell as a platform formats it before drawing.</summary>
+        class FormattedCell : GridCellFormatEventArgs
+        {
+            public FormattedCell(GridColumn column, object item, int row) : base(column, item, row) { }
+            public override Font Font { get; set; }
+            public override Color BackgroundColor { get; set; }
+            public override Color ForegroundColor { get; set; }
+        }
+
+        [Fact]
+        public void MarkedRowIsDrawnBold()
+        {
+            var folder = TestEnvironment.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "marked.txt"), "");
+            Browse(true, folder, "marked.txt");
+            Select(Pane(true), "marked.txt");
+            On(() => Field<ButtonMenuItem>(_form, "_markUnmarkCommand").PerformClick());
+            var cell = On(() =>
+            {
+                var row = Row(Pane(true), "marked.txt");
+                var formatted = new FormattedCell(Grid(Pane(true)).Columns[0], Pane(true).GetViewModel().Items[row], row);
+                Headless.Raise(Grid(Pane(true)), "OnCellFormatting", formatted);
+                return formatted;
+            });
+            On(() => Field<ButtonMenuItem>(_form, "_unMarkAllCommand").PerformClick());
+            Assert.True(cell.Font.Bold);
         }
 
         [Fact]
@@ -334,6 +394,7 @@ namespace FTPRush.Tests
             File.WriteAllText(Path.Combine(Server.Root, "site.txt"), "");
             OnOpen<SiteManagerDialog>(d =>
             {
+                Field<TreeGridView>(d, "leftview").SelectedRow = 0; // a folder
                 Click(d, Options.Lang[L.Tooltip_AddServer]);
                 var site = Field<TreeGridView>(d, "leftview").SelectedItem;
                 var page = Field<object>(Field<object>(site, "SiteDetails"), "_siteGeneral");
@@ -439,6 +500,35 @@ namespace FTPRush.Tests
             });
             Assert.Empty(Tm.GetFailedItems());
             Assert.EndsWith("gone.txt", Assert.Single(Tm.GetQueueItems()).SourceName);
+        }
+
+        [Fact]
+        public void PreserveTimestampsFromTheMainMenuKeepsTheSourceTime()
+        {
+            var folder = TestEnvironment.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "here.txt"), "");
+            var source = Path.Combine(Server.Root, "old.txt");
+            File.WriteAllText(source, "old");
+            var time = new DateTime(2020, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            File.SetLastWriteTimeUtc(source, time);
+            Browse(true, folder, "here.txt");
+            Connect(false, "old.txt");
+            var preserve = Options.Setting.PreserveTimeStamps;
+            Options.Setting.PreserveTimeStamps = false;
+            try
+            {
+                Menu(L.Lang_35);
+                Assert.True(Options.Setting.PreserveTimeStamps);
+
+                Select(Pane(false), "old.txt");
+                On(() => Field<ButtonMenuItem>(_form, "_transferCommand").PerformClick());
+                Until(() => File.Exists(Path.Combine(folder, "old.txt")) && !Tm.IsActive, "downloaded");
+                Assert.Equal(time, File.GetLastWriteTimeUtc(Path.Combine(folder, "old.txt")));
+            }
+            finally
+            {
+                Options.Setting.PreserveTimeStamps = preserve;
+            }
         }
 
         [Fact]

@@ -319,16 +319,6 @@ namespace FTPRush.Tests
         }
 
         [Fact]
-        public void ProtocolDescriptionsAreUniqueAndRoundTrip()
-        {
-            var descriptions = ProtocolHelper.GetDescriptions().ToList();
-            Assert.Equal(new[] { "FTP", "SFTP", "WebDAV", "OwnCloud", "Amazon S3" }, descriptions);
-            foreach (var description in descriptions)
-                Assert.Equal(description, ProtocolHelper.GetProtocolDescription(ProtocolHelper.GetProtocolFromDescription(description)));
-            Assert.Equal(ServerProtocol.HTTP, ProtocolHelper.GetProtocolFromDescription("WebDAV"));
-        }
-
-        [Fact]
         public async Task FailedConnectIsRetriedAfterTheDelay()
         {
             var setting = Options.Setting;

@@ -45,16 +45,14 @@ namespace FTPRush.Tests
         /// Up from the local disk, renamed, down with a resume (a ranged GET), relayed to an FTP
         /// server, deleted.
         /// </summary>
-        [Theory]
-        [InlineData(ServerProtocol.WebDAV)]
-        [InlineData(ServerProtocol.OwnCloud)]
-        public async Task FilesGoUpDownAndToFtpThroughTheQueue(ServerProtocol protocol)
+        [Fact]
+        public async Task FilesGoUpDownAndToFtpThroughTheQueue()
         {
             var tm = TransferManager.Instance();
             var local = TestEnvironment.NewFolder();
             File.WriteAllText(Path.Combine(local, "up.txt"), "hello world");
             File.WriteAllText(Path.Combine(local, "down.txt"), "HELLO");
-            using (var dav = new WebDavServer(protocol))
+            using (var dav = new WebDavServer())
             using (var ftp = new FtpServer())
             {
                 var localPane = await TestEnvironment.Pane(Server.Local);

@@ -19,7 +19,6 @@ namespace FTPRushCore.Models
         Code,
         Command,
         Ftp = FTP,
-        Sftp = SFTP,
         Dropbox = DropBox,
         // Quick connect's name for WebDAV.
         HTTP = WebDAV

@@ -62,10 +62,6 @@ namespace FTPRushCore.Models
         public string Date => Modified == DateTime.MinValue ? string.Empty : Modified.ToString("yyyy-MM-dd HH:mm");
         public bool IsSelected { get; set; }
 
-        public RushFileInfo()
-        {
-        }
-
         public RushFileInfo(string name, bool dir, long size, DateTime modified)
         {
             Name = name;

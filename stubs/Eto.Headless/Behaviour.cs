@@ -1,11 +1,12 @@
 // Stand-in for an Eto platform (headless, no window is drawn): the short table of named
 // behaviours that plain stored properties cannot give — the Application loop, sizes, visual
-// children (so Load recurses and DynamicLayout builds), focus, list and grid selection,
-// GetCellAt, GetDragInfo, cell editing, DocumentControl and TabControl pages, radio groups and
-// text buffers.
+// children (so Load recurses and DynamicLayout builds), focus, list and grid selection (a
+// grid's following its items), GetCellAt, GetDragInfo, cell editing, DocumentControl and
+// TabControl pages, radio groups and text buffers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
 using Eto.Drawing;
@@ -127,7 +128,11 @@ namespace Eto.Headless
                     s.Values["DataStore"] = a[0];
                     if (s.Is<ListControl.IHandler>()) s.Set("SelectedIndex", -1, typeof(int));
                     else if (s.Is<TreeGridView.IHandler>()) s.Set("SelectedItem", null, typeof(ITreeGridItem));
-                    else SetRows(s, new int[0]);
+                    else
+                    {
+                        SetRows(s, new int[0]);
+                        Watch(s, a[0] as INotifyCollectionChanged);
+                    }
                     return true;
                 case "get_SelectedRows": r = Rows(s).ToArray(); return true;
                 case "set_SelectedRows": SetRows(s, (IEnumerable<int>)a[0] ?? new int[0]); return true;
@@ -285,6 +290,27 @@ namespace Eto.Headless
             list.Clear();
             list.AddRange(next);
             s.Raise("OnSelectionChanged", EventArgs.Empty);
+        }
+
+        /// <summary>Follows the changes of the grid's store, and of no store set before it.</summary>
+        static void Watch(State s, INotifyCollectionChanged store)
+        {
+            if (!s.Values.TryGetValue("_onChanged", out var h)) s.Values["_onChanged"] = h = (NotifyCollectionChangedEventHandler)((o, e) => StoreChanged(s, e));
+            if (s.Values.TryGetValue("_watched", out var old) && old != null) ((INotifyCollectionChanged)old).CollectionChanged -= (NotifyCollectionChangedEventHandler)h;
+            s.Values["_watched"] = store;
+            if (store != null) store.CollectionChanged += (NotifyCollectionChangedEventHandler)h;
+        }
+
+        /// <summary>A grid's selection follows its items: a reset clears it, removed rows leave it, the rest move with their items.</summary>
+        static void StoreChanged(State s, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Reset) { SetRows(s, new int[0]); return; }
+            var rows = Rows(s).AsEnumerable();
+            if (e.OldItems != null)
+                rows = rows.Where(r => r < e.OldStartingIndex || r >= e.OldStartingIndex + e.OldItems.Count)
+                    .Select(r => r > e.OldStartingIndex ? r - e.OldItems.Count : r);
+            if (e.NewItems != null) rows = rows.Select(r => r >= e.NewStartingIndex ? r + e.NewItems.Count : r);
+            SetRows(s, rows.ToList());
         }
 
         /// <summary>

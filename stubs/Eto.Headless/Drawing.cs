@@ -93,6 +93,7 @@ namespace Eto.Headless
                     case float f: size = f; break;
                     case FontStyle style: s.Values["FontStyle"] = style; break;
                     case FontDecoration decoration: s.Values["FontDecoration"] = decoration; break;
+                    case SystemFont system when system == SystemFont.Bold: s.Values["FontStyle"] = FontStyle.Bold; break;
                 }
             var pixels = size * 4 / 3;
             s.Values["Size"] = size;

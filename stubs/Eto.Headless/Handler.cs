@@ -100,6 +100,7 @@ namespace Eto.Headless
         {
             if (type == typeof(void)) return null;
             if (type == typeof(bool)) return trueByDefault.Contains(name);
+            if (type == typeof(bool?) && name == "Checked") return false; // a new check box is unchecked
             if (type == typeof(string)) return name == "ID" ? null : "";
             if (type == typeof(int)) return name == "SelectedIndex" ? -1 : 0;
             if (type == typeof(double))
