@@ -1,11 +1,9 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Threading.Tasks;
 using Amazon.Runtime;
 using Amazon.Runtime.Internal;
 using Amazon.S3;
-using Amazon.S3.Model;
 using FTPRushCore.Models;
 
 namespace FTPRush.Tests
@@ -80,8 +78,8 @@ namespace FTPRush.Tests
         }
 
         /// <summary>
-        /// s3rver stores version-4 streaming (aws-chunked) bodies as they come, so every SDK client
-        /// of the test process sends whole bodies while the server runs.
+        /// Every SDK client of the test process signs with SignatureVersion2's choice while the
+        /// server runs.
         /// </summary>
         private class S3rverPipeline : IRuntimePipelineCustomizer
         {
@@ -106,19 +104,6 @@ namespace FTPRush.Tests
 
             public override Task<T> InvokeAsync<T>(IExecutionContext executionContext)
             {
-                var request = executionContext.RequestContext.OriginalRequest;
-                if (request is PutObjectRequest put)
-                {
-                    put.UseChunkEncoding = false;
-                    // A whole body is hashed before it is sent, so it must be read twice.
-                    if (put.InputStream?.CanSeek == false)
-                    {
-                        var copy = new MemoryStream();
-                        put.InputStream.CopyTo(copy);
-                        copy.Position = 0;
-                        put.InputStream = copy;
-                    }
-                }
                 ((ClientConfig)executionContext.RequestContext.ClientConfig).SignatureVersion = _owner.Version2 ? "2" : "4";
                 return base.InvokeAsync<T>(executionContext);
             }

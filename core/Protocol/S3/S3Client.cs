@@ -9,7 +9,6 @@ using Amazon;
 using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
-using Amazon.S3.Transfer;
 using FTPRushCore.Models;
 using FTPRushCore.Settings;
 
@@ -205,17 +204,23 @@ namespace FTPRushCore.Protocol.S3
         }
 
         /// <summary>
-        /// Objects cannot be appended to (CanAppend), so offset must be 0. The transfer utility
-        /// takes streams of unknown length and sends large ones in parts.
+        /// Objects cannot be appended to (CanAppend), so offset must be 0. The body goes whole, not
+        /// in the SDK's signed chunks, which servers such as s3rver store as they come; it is
+        /// hashed before it is sent, so a source that cannot seek is copied to a temp file first.
         /// </summary>
         public async Task Upload(Stream source, string path, long offset, CancellationToken token)
         {
             if (offset > 0)
                 throw new NotSupportedException("Append");
             var (bucket, key) = Split(path);
-            using (var transfer = new TransferUtility(_client))
+            using (var copy = source.CanSeek ? null : new FileStream(Path.GetTempFileName(), FileMode.Create, FileAccess.ReadWrite, FileShare.None, 81920, FileOptions.DeleteOnClose))
             {
-                await transfer.UploadAsync(new TransferUtilityUploadRequest { BucketName = bucket, Key = key, InputStream = source, AutoCloseStream = false }, token);
+                if (copy != null)
+                {
+                    await source.CopyToAsync(copy, 81920, token);
+                    copy.Position = 0;
+                }
+                await _client.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = key, InputStream = copy ?? source, AutoCloseStream = false, UseChunkEncoding = false }, token);
             }
         }
 
