@@ -145,7 +145,7 @@ namespace FTPRushCore
 
         /// <summary>
         /// Appends a line to the log file; with LimitLogFile on, a file that has reached
-        /// LimitLogFileSize KB is started anew.
+        /// LimitLogFileSize MiB is started anew.
         /// </summary>
         private static void WriteLogFile(string line)
         {
@@ -159,7 +159,7 @@ namespace FTPRushCore
                 lock (_logLock)
                 {
                     var info = new FileInfo(fileName);
-                    bool append = !(Options.Setting.LimitLogFile && info.Exists && info.Length >= Options.Setting.LimitLogFileSize * 1024);
+                    bool append = !(Options.Setting.LimitLogFile && info.Exists && info.Length >= Options.Setting.LimitLogFileSize * 1024 * 1024);
                     using (var writer = new StreamWriter(fileName, append))
                     {
                         writer.WriteLine(line);

@@ -108,9 +108,10 @@ namespace FTPRush.Tests
             try
             {
                 for (int i = 0; i < 40; i++)
-                    Rush.Log(LogFrom.App, LogLevel.Status, "line " + i + new string('x', 40));
+                    Rush.Log(LogFrom.App, LogLevel.Status, "line " + i + new string('x', 40000));
                 var text = File.ReadAllText(logFile);
-                Assert.True(new FileInfo(logFile).Length <= 1024 + 200);
+                Assert.True(new FileInfo(logFile).Length <= 1024 * 1024 + 40100);
+                Assert.Contains("line 30", text);
                 Assert.Contains("line 39", text);
                 Assert.DoesNotContain("line 0x", text);
             }

@@ -108,7 +108,7 @@ namespace FTPRushCore.Settings
         /// A relative name is taken from the settings folder.
         /// </summary>
         public string LogFileName { get; set; } = "ftprush.log";
-        /// <summary>KB.</summary>
+        /// <summary>MiB.</summary>
         public long LimitLogFileSize { get; set; } = 1024;
 
         public bool ProxyOnData { get; set; } = true;
