@@ -183,7 +183,10 @@ namespace FTPRush.Tests
                 await model.CreateDirectory("new/");
                 await model.CreateDirectory("new/inner/");
                 await model.RenameFile("a.txt", "b.txt");
-                await model.RenameFile("b.txt", "new/b.txt");
+                await model.RenameFile("b.txt", "new/inner/b.txt");
+                await model.ChangeDir("new/inner");
+                await model.RenameFile("b.txt", "../b.txt");
+                await model.ChangeDir("/");
                 await model.DeleteFile("gone.txt");
                 Assert.True(File.Exists(Path.Combine(ftp.Root, "new", "b.txt")));
                 Assert.Equal(new[] { "new" }, Names(model));

@@ -286,7 +286,8 @@ namespace FTPRushCore.ViewModels
 
         /// <summary>
         /// Renames from (a name in the current folder) to; to may be a path relative to the current
-        /// folder ("sub/name", a move) or absolute.
+        /// folder ("sub/name" or "../name", a move) or absolute. A "dir/.." in the joined path is
+        /// taken out, as servers refuse it.
         /// </summary>
         public Task RenameDir(string from, string to)
         {
@@ -296,7 +297,7 @@ namespace FTPRushCore.ViewModels
         public Task RenameFile(string from, string to)
         {
             var source = FormatFilePath(from);
-            var target = to.StartsWith("/") ? to : FormatFilePath(to);
+            var target = Regex.Replace(to.StartsWith("/") ? to : FormatFilePath(to), @"[^/]+/\.\./", string.Empty);
             return Change(L.Rename, source, token => Client.Rename(source, target, token));
         }
 
