@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -349,6 +351,43 @@ namespace FTPRush.Tests
             }
             finally
             {
+                setting.ConnectionRetryNum = retries;
+                setting.ConnectionDelay = delay;
+            }
+        }
+
+        [Fact]
+        public async Task LoginToAServerThatNeverAnswersEndsAfterTheTimeoutAndOnCancel()
+        {
+            var setting = Options.Setting;
+            var timeout = setting.ConnectionTimeOut;
+            var retries = setting.ConnectionRetryNum;
+            var delay = setting.ConnectionDelay;
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            setting.ConnectionTimeOut = 1;
+            setting.ConnectionRetryNum = 1;
+            setting.ConnectionDelay = 0;
+            try
+            {
+                var server = new Server { Protocol = ServerProtocol.FTP, Host = "127.0.0.1", Port = ((IPEndPoint)silent.LocalEndpoint).Port };
+                var model = TestEnvironment.NewModel(false);
+                var watch = Stopwatch.StartNew();
+                var login = model.Login(server);
+                Assert.Same(login, await Task.WhenAny(login, Task.Delay(10000)));
+                Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(2));
+
+                setting.ConnectionTimeOut = 60;
+                login = model.Login(server);
+                await Task.Delay(500);
+                model.CancelCurrentAction();
+                Assert.Same(login, await Task.WhenAny(login, Task.Delay(5000)));
+                Assert.False(model.IsConnected);
+            }
+            finally
+            {
+                silent.Stop();
+                setting.ConnectionTimeOut = timeout;
                 setting.ConnectionRetryNum = retries;
                 setting.ConnectionDelay = delay;
             }

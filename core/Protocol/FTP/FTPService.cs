@@ -36,8 +36,19 @@ namespace FTPRushCore.Protocol.FTP
 
         public async Task<string> Connect(CancellationToken token)
         {
-            _ftp = CreateFtpClient();
-            await ProtocolHelper.Retry(() => _ftp.Connect(token), ex => !(ex is FtpAuthenticationException), token);
+            await ProtocolHelper.Retry(async () =>
+            {
+                // FluentFTP's Connect heeds neither the token nor its own timeouts while it waits
+                // for the greeting, so on Cancel or after the timeout the client is disposed,
+                // without the QUIT that would wait behind the greeting.
+                var ftp = _ftp = CreateFtpClient();
+                using (var login = CancellationTokenSource.CreateLinkedTokenSource(token))
+                using (login.Token.Register(() => { ftp.Config.DisconnectWithQuit = false; ftp.Dispose(); }))
+                {
+                    login.CancelAfter(Options.Setting.ConnectionTimeOut * 1000);
+                    await ftp.Connect(login.Token);
+                }
+            }, ex => !(ex is FtpAuthenticationException), token);
             var dir = string.IsNullOrEmpty(Server.DefaultRemotePath) ? await _ftp.GetWorkingDirectory(token) : Server.DefaultRemotePath;
             return Rush.FormatDir(dir);
         }
