@@ -1249,7 +1249,7 @@ namespace FTPRushDesktop
 					var name = fileInfo.Name;
 					fileInfo.Name = _cellEditText;
 					// Renaming to ".." is blocked because that name stands for the parent entry.
-					if (_cellEditText != ".." ) {
+					if (name != ".." ) {
 						if (fileInfo.Dir) {
 							GetViewModel().RenameDir(_cellEditText, name);
 						} else {
@@ -1304,8 +1304,8 @@ namespace FTPRushDesktop
 
 		/// <summary>
 		/// Static so the pane receiving a drop can tell whether the drag started in itself (a move
-		/// into a subfolder) or in the other pane (a transfer). Set only when a drag starts from a
-		/// grid.
+		/// into a subfolder) or in the other pane (a transfer). Set when a drag starts from a grid,
+		/// cleared when data from outside the program is dragged over one.
 		/// </summary>
 		protected static FileView DragDropSource { get; set; }
 
@@ -1363,6 +1363,9 @@ namespace FTPRushDesktop
 		/// drop will do. Near the top or bottom 50 px it scrolls one row, at most every 100 ms.
 		/// </summary>
 		protected void OnGridDragOver (object sender, DragEventArgs e) {
+			// Data from outside the program carries no pane's selection.
+			if (e.Source == null)
+				DragDropSource = null;
 			RushFileInfo target = GetDragOverFileInfo(e);
 
 			int row;
@@ -1686,7 +1689,7 @@ namespace FTPRushDesktop
 				}
 			} else if (e.Key == Keys.Down && (Rush.DeviceOS == DeviceOS.Mac)) {
 				int row = gridview.SelectedRow;
-				if (row + 2 < gridview.SelectedRows.Count()) {
+				if (row + 2 < gridview.DataStore.Count()) {
 					gridview.SelectRow(row + 2);
 				}
 			} else if (e.Key == Keys.Space && (Rush.DeviceOS == DeviceOS.Mac)) {

@@ -89,6 +89,7 @@ namespace FTPRushDesktop
 		private ButtonMenuItem _importQueueCommand;
 		private ButtonMenuItem _exportQueueCommand;
 		private ContextMenu _reconnectMenu;
+		private System.ComponentModel.PropertyChangedEventHandler _transferMenuHandler;
 
 		/// <summary>
 		/// The order of steps matters. GenerateContent builds _textArea and _bottomView, and
@@ -852,8 +853,10 @@ namespace FTPRushDesktop
 			}
 			// This assignment happens before the SelectedIndexChanged handler below is attached,
 			// so restoring the index does not write it back. A value of -1 during list changes is
-			// ignored by that handler.
-			_comboxProxy.SelectedIndex = FTPRushCore.Scripts.Option.Setting.LastQuickConnectProxyServerIndex;
+			// ignored by that handler. An index past the list, left by a deleted proxy, falls back
+			// to the first item, as in the list's refresh.
+			_comboxProxy.SelectedIndex = FTPRushCore.Scripts.Option.Setting.LastQuickConnectProxyServerIndex < _comboxProxy.Items.Count
+				? FTPRushCore.Scripts.Option.Setting.LastQuickConnectProxyServerIndex : 0;
 			_comboxProxy.SelectedIndexChanged += (s, e) =>
 			{
 				if (_comboxProxy.SelectedIndex != -1)
@@ -2065,8 +2068,10 @@ namespace FTPRushDesktop
 			};
 
 			// One handler covers all three conflict menus and the process controls. IsActive and
-			// HasQueueItem both feed the start/stop item and button.
-			TransferManager.Instance().PropertyChanged += (sender, e) =>
+			// HasQueueItem both feed the start/stop item and button. The handler of an earlier menu
+			// is removed first, so a rebuilt menu leaves the old one behind.
+			TransferManager.Instance().PropertyChanged -= _transferMenuHandler;
+			_transferMenuHandler = (sender, e) =>
 			{
 				if (e.PropertyName == nameof(TransferManager.ServerToLocalAction))
 				{
@@ -2101,6 +2106,7 @@ namespace FTPRushDesktop
 					SetProcessButton();
 				}
 			};
+			TransferManager.Instance().PropertyChanged += _transferMenuHandler;
 			menu_server_local_setting.Click += (sender, e) => TransferManager.Instance().ServerToLocalAction = TargetExist.Setting;
 			menu_server_local_ask.Click += (sender, e) => TransferManager.Instance().ServerToLocalAction = TargetExist.Ask;
 			menu_server_local_overwrite.Click += (sender, e) => TransferManager.Instance().ServerToLocalAction = TargetExist.Overwrite;

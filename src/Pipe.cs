@@ -31,8 +31,11 @@ namespace FTPRushDesktop
             len = ioStream.ReadByte() * 256;
             len += ioStream.ReadByte();
             var inBuffer = new byte[len];
-            // A single Read may return fewer bytes than requested; any missing bytes stay zero.
-            ioStream.Read(inBuffer, 0, len);
+            // A single Read may return fewer bytes than requested, so reading goes on until the
+            // whole message is in or the stream ends.
+            int read = 0, n;
+            while (read < len && (n = ioStream.Read(inBuffer, read, len - read)) > 0)
+                read += n;
 
             return streamEncoding.GetString(inBuffer);
         }
@@ -63,8 +66,8 @@ namespace FTPRushDesktop
         private static void ServerThread(object data)
         {
             // Only one pipe instance is allowed, so a single client is served at a time and the
-            // same server stream is reused after each disconnect.
-            NamedPipeServerStream pipeServer =
+            // same server stream is reused after each disconnect, and closed once the loop ends.
+            using NamedPipeServerStream pipeServer =
                 new NamedPipeServerStream("FTPRushPipe", PipeDirection.InOut, 1);
             while (true)
             {
@@ -116,7 +119,7 @@ namespace FTPRushDesktop
         {
             try
             {
-                NamedPipeClientStream pipeClient =
+                using NamedPipeClientStream pipeClient =
                     new NamedPipeClientStream(".", "FTPRushPipe",
                         PipeDirection.InOut, PipeOptions.None,
                         TokenImpersonationLevel.Impersonation);
@@ -138,13 +141,14 @@ namespace FTPRushDesktop
         {
             try
             {
-                NamedPipeClientStream pipeClient =
+                using NamedPipeClientStream pipeClient =
                     new NamedPipeClientStream(".", "FTPRushPipe",
                         PipeDirection.InOut, PipeOptions.None,
                         TokenImpersonationLevel.Impersonation);
 
                 // Waits up to 10 ms for a listening instance; success means another copy is
-                // already running.
+                // already running. The probe is closed on return, so the single server instance
+                // is free for the message that follows.
                 pipeClient.Connect(10);
                 return true;
             }

@@ -105,13 +105,16 @@ namespace FTPRushDesktop
 
         /// <summary>
         /// The row is looked up by position in the queue collection, so this assumes the grid shows
-        /// the queue in the same order. If the item is no longer in the queue, IndexOf returns -1
-        /// and that value is passed to ReloadData unchanged.
+        /// the queue in the same order. An item no longer in the queue (IndexOf returns -1) has no
+        /// row: its handler is detached instead, and an Add attaches it again.
         /// </summary>
         void TransferItem_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             int row = TransferManager.Instance().GetQueueItems().IndexOf(sender as TransferItem);
-            gridview.ReloadData(row);
+            if (row == -1)
+                (sender as TransferItem).PropertyChanged -= TransferItem_PropertyChanged;
+            else
+                gridview.ReloadData(row);
         }
 
         /// <summary>

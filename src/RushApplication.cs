@@ -12,12 +12,14 @@ namespace FTPRushDesktop
         }
 
         /// <summary>
-        /// The core is shut down after the base handler runs, even if e.Cancel was set.
+        /// The core is shut down after the base handler runs, unless a handler set e.Cancel to keep
+        /// the application open.
         /// </summary>
         protected override void OnTerminating(CancelEventArgs e)
         {
             base.OnTerminating(e);
-            Rush.Uninitialize();
+            if (!e.Cancel)
+                Rush.Uninitialize();
         }
     }
 }

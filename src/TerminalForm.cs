@@ -107,8 +107,8 @@ namespace FTPRushDesktop
             // script statement cannot name the host's own Evaluator or form.
             eval.Run("Evaluator g_evaluator = null");
             eval.Run("ITerminalConsole i_terminal = null");
-            // Import quotes string arguments without escaping them, so an argument that contains a
-            // quote changes the generated call.
+            // Import passes string arguments as verbatim literals with their quotes doubled, so a
+            // backslash or a quote in an argument reaches the script unchanged.
             eval.Run(@"public class Eval
             {
                 public static void Import(string filename,params object[] args)
@@ -121,7 +121,7 @@ namespace FTPRushDesktop
                         {
                             if(arg is string)
                             {
-                                paramList.Add(""\"""" + arg.ToString() + ""\"""");
+                                paramList.Add(""@\"""" + arg.ToString().Replace(""\"""", ""\""\"""") + ""\"""");
                             }
                             else
                                 paramList.Add(arg.ToString());

@@ -22,8 +22,8 @@ namespace FTPRushDesktop
                 {
                     if (wf.Width + wf.Location.X > 100)
                     {
-                        Int32 x = (Int32)(window.Screen.Bounds.Width - width) / 2;
-                        Int32 y = (Int32)(window.Screen.Bounds.Height - height) / 2;
+                        Int32 x = (Int32)(window.Screen.Bounds.X + (window.Screen.Bounds.Width - width) / 2);
+                        Int32 y = (Int32)(window.Screen.Bounds.Y + (window.Screen.Bounds.Height - height) / 2);
                         window.Location = new Eto.Drawing.Point(x, y);
                     }
                 }

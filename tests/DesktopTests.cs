@@ -421,6 +421,85 @@ namespace FTPRush.Tests
             }
         }
 
+        /// <summary>Opens the site manager with the driver, then restores the tree it saved.</summary>
+        static void InSiteManager(SiteItem site, Action<SiteManagerDialog> driver)
+        {
+            var before = SiteManager.SiteSetting.RootItem;
+            SiteManager.SiteSetting.SitesItem.Children.Add(site);
+            try
+            {
+                OnOpen(driver);
+                Menu(L.Lang_1);
+            }
+            finally
+            {
+                SiteManager.SiteSetting.RootItem = before;
+                SiteManager.SiteSetting.SitesItem.Children.Remove(site);
+                SiteManager.Save();
+            }
+        }
+
+        [Fact]
+        public void SiteBookmarkEditReachesTheSiteOnlyOnSave()
+        {
+            var server = Server.ToServer();
+            server.BookMarks.Add(new BookMark { Name = "www", Path = "/www/" });
+            foreach (var save in new[] { false, true })
+            {
+                string kept = null;
+                InSiteManager(new SiteItem { Name = "marks", Server = server }, d =>
+                {
+                    d.SelectServer(server);
+                    var page = Field<DynamicLayout>(Field<object>(Field<object>(Field<TreeGridView>(d, "leftview").SelectedItem, "SiteDetails"), "_siteBookMark"), "Layout");
+                    page.Children.OfType<GridView>().First().SelectedRow = 0;
+                    OnOpen<AddBookmarkDialog>(b =>
+                    {
+                        b.Name = "renamed";
+                        Click(b, Options.Lang[L.OK]);
+                    });
+                    Click(page, Options.Lang[L.Edit]);
+                    Click(d, Options.Lang[save ? L.Button_ConnectAndSave : L.Button_CancelAll]);
+                    kept = SiteManager.SiteSetting.GetSiteByFullName("Sites/marks").Server.BookMarks[0].Name;
+                });
+                Assert.Equal(save ? "renamed" : "www", kept);
+            }
+        }
+
+        [Fact]
+        public void SiteManagerDragMovesASiteIntoAFolder()
+        {
+            var folder = new SiteItem { Name = "drop here" };
+            folder.Children.Add(new SiteItem { Name = "first" });
+            var site = new SiteItem { Name = "dragged", Server = new Server { Host = "127.0.0.1", Port = 21 } };
+            folder.Children.Add(site);
+            bool moved = false;
+            InSiteManager(folder, d =>
+            {
+                var tree = Field<TreeGridView>(d, "leftview");
+                d.SelectServer(site.Server);
+                float Middle(int row) => row * tree.RowHeight + tree.RowHeight / 2;
+                var from = new PointF(5, Middle(tree.SelectedRow));
+                var folderRow = tree.SelectedRow - 2;
+                // a platform hands DragOver the effects the source allows; the program narrows them
+                DragEventArgs Over(Control source, float y)
+                {
+                    var e = new DragEventArgs(source, null, DragEffects.Move, new PointF(5, y), Keys.None, MouseButtons.Primary, null) { Effects = DragEffects.Move };
+                    Headless.Raise(tree, "OnDragOver", e);
+                    return e;
+                }
+                Headless.Raise(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Primary, Keys.None, from));
+                Headless.Raise(tree, "OnMouseMove", new MouseEventArgs(MouseButtons.Primary, Keys.None, new PointF(from.X + 5, from.Y)));
+                Assert.Equal(DragEffects.None, Over(tree, 100000).Effects);
+                Assert.Equal(DragEffects.None, Over(null, Middle(folderRow)).Effects);
+                var drop = Over(tree, Middle(folderRow));
+                Assert.Equal(DragEffects.Move, drop.Effects);
+                Headless.Raise(tree, "OnDragDrop", drop);
+                Click(d, Options.Lang[L.Button_ConnectAndSave]);
+                moved = SiteManager.SiteSetting.GetSiteByFullName("Sites/drop here").Children[0].Name == "dragged";
+            });
+            Assert.True(moved);
+        }
+
         [Fact]
         public void OptionsDialogSavesAPageThatTakesEffect()
         {

@@ -59,13 +59,15 @@ var pane = window.GetActiveFirstRemoteViewModel();
 window.FirstSwitchToServer();
 System.Func<System.Threading.Tasks.Task> list = async () =>
 {
+    Println(args[2]);
     await pane.Login(new Server { Protocol = ServerProtocol.FTP, Host = (string)args[0], Port = int.Parse((string)args[1]), Username = ""rush"", Password = ""secret"" });
     foreach (var item in pane.Items)
         Println(item.Name);
 };
 list();");
-            MainForm.ProcessArgs("FTPRushPipeMessage\r\n" + script + "\r\n127.0.0.1\r\n" + Server.Port);
+            MainForm.ProcessArgs("FTPRushPipeMessage\r\n" + script + "\r\n127.0.0.1\r\n" + Server.Port + "\r\nC:\\dir \"quoted\"");
             Until(() => TerminalForm.CommandLineTerminalForm != null && Area(TerminalForm.CommandLineTerminalForm).Text.Contains("listed.txt\n"), "listing printed");
+            Assert.Contains("C:\\dir \"quoted\"\n", On(() => Area(TerminalForm.CommandLineTerminalForm).Text));
             Assert.True(On(() => Pane(true).GetRemoteViewModel().IsConnected));
             On(() => TerminalForm.CommandLineTerminalForm.Close());
         }

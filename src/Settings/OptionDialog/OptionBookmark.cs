@@ -17,8 +17,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
     {
         private GridView _gridView;
         /// <summary>
-        /// The list holds the same BookMark objects as the settings, so editing the name or path of
-        /// an existing item changes the stored object before Save runs.
+        /// The list holds copies of the settings' BookMark objects, so editing the name or path of
+        /// an existing item changes the stored object only when Save runs.
         /// </summary>
         private List<BookMark> _bookMarkList = new List<BookMark>();
 
@@ -98,7 +98,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             // again.
             foreach (BookMark bookmark in SettingOptions.Setting.BookMarks)
             {
-                _bookMarkList.Add(bookmark);
+                _bookMarkList.Add(new BookMark { Name = bookmark.Name, Path = bookmark.Path });
             }
 
             _gridView.DataStore = _bookMarkList;

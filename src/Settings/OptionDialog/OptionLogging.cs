@@ -168,7 +168,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             // leaves the old name in place.
             _button.Click += (System.Object obj, EventArgs sender) =>
             {
-                SaveFileDialog saveFileDialog = new SaveFileDialog();
+                using SaveFileDialog saveFileDialog = new SaveFileDialog();
 
                 if (saveFileDialog.ShowDialog(null) == DialogResult.Ok)
                 {

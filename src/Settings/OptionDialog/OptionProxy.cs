@@ -58,7 +58,6 @@ namespace FTPRushDesktop.Settings.OptionDialog
             // _selectedIndex is an index into the drop-down, not into the list; with three
             // servers, 3 picks the last one.
             comboxProxy.SelectedIndex = _selectedIndex;
-            checkBox.Checked = Options.Setting.ByPassLocalAddress;
             gridView.DataStore = _proxyServers;
         }
 
@@ -73,6 +72,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 _proxyServers.Add(item);
             }
             _selectedIndex = Options.Setting.ProxyServerIndex;
+            checkBox.Checked = Options.Setting.ByPassLocalAddress;
 
             DynamicLayout layout = new DynamicLayout
             {
@@ -103,6 +103,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 {
                     _proxyServers.Add(dialog.Proxy);
                 }
+                // The drop-down is rebuilt with the user's current pick, not the stored one.
+                _selectedIndex = comboxProxy.SelectedIndex;
                 SetControl();
             };
 
@@ -204,6 +206,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 if (dialog.ResultOK)
                 {
                     _proxyServers[index] = dialog.Proxy;
+                    _selectedIndex = comboxProxy.SelectedIndex;
                     SetControl();
                 }
             }

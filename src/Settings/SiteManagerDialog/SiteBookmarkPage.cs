@@ -23,11 +23,11 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
         {
             if (server != null)
             {
-                // The list is copied but the BookMark objects are shared, so edits to Name or Path
-                // change the server's entries before Save is called.
+                // The BookMark objects are copied too, so edits to Name or Path reach the server's
+                // entries only when Save is called.
                 foreach (var item in server.BookMarks)
                 {
-                    _bookMarkList.Add(item);
+                    _bookMarkList.Add(new BookMark { Name = item.Name, Path = item.Path });
                 }
             }
 

@@ -189,10 +189,10 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
                     folderName = $"{Options.Lang[L.Tooltip_AddFolder]} {i}";
                 }
 
-                // Here the item is selected before the reload, which is the opposite order from
-                // adding a server.
-                leftview.SelectedItem = parent.AddSite(new SiteItem() { Name = folderName });
+                // Reload before selecting, as when adding a server.
+                SiteTreeItem folder = parent.AddSite(new SiteItem() { Name = folderName });
                 leftview.ReloadData();
+                leftview.SelectedItem = folder;
 
             };
             Button buttonRemove = new Button
@@ -508,9 +508,12 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
             }
 
             // Scrolling runs even when no valid target or source is known; only the drop effect
-            // needs both.
-            if (item == null || _sourceSiteTreeItem == null)
+            // needs both. Data from outside the tree never carries the site of an earlier drag.
+            if (item == null || _sourceSiteTreeItem == null || e.Source != leftview)
+            {
+                e.Effects = DragEffects.None;
                 return;
+            }
 
             // Move is the only effect ever offered; CanMoveTo decides, for the drop position,
             // whether the source may go there.
