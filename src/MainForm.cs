@@ -2069,7 +2069,7 @@ namespace FTPRushDesktop
 
 			// One handler covers all three conflict menus and the process controls. IsActive and
 			// HasQueueItem both feed the start/stop item and button. The handler of an earlier menu
-			// is removed first, so a rebuilt menu leaves the old one behind.
+			// is removed first, so a rebuilt menu no longer keeps the old one referenced.
 			TransferManager.Instance().PropertyChanged -= _transferMenuHandler;
 			_transferMenuHandler = (sender, e) =>
 			{

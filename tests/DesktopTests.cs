@@ -442,7 +442,7 @@ namespace FTPRush.Tests
         [Fact]
         public void SiteBookmarkEditReachesTheSiteOnlyOnSave()
         {
-            var server = Server.ToServer();
+            var server = new Server { Host = "127.0.0.1", Port = 21 };
             server.BookMarks.Add(new BookMark { Name = "www", Path = "/www/" });
             foreach (var save in new[] { false, true })
             {
