@@ -52,8 +52,8 @@ namespace FTPRushDesktop
 		private Label _userLabel;
 		private Label _passLabel;
 		private Label _portLabel;
-		private Splitter splitter1;
-		private Splitter splitter3;
+		private Splitter _fileTransferSplitter;
+		private Splitter _logSplitter;
 		private RichTextArea _textArea;
 		private BottomView _bottomView;
 		private TableLayout layout;
@@ -170,8 +170,8 @@ namespace FTPRushDesktop
 		/// </summary>
 		public static void ProcessArgs(string args)
 		{
-			string[] ss = args.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-			if (ss[0] != "FTPRushPipeMessage" || ss.Length < 2)
+			string[] lines = args.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+			if (lines[0] != "FTPRushPipeMessage" || lines.Length < 2)
 			{
 				return;
 			}
@@ -179,9 +179,9 @@ namespace FTPRushDesktop
 			// Example: "FTPRushPipeMessage\r\n-hide\r\na.txt" gives argsList = ["a.txt"] and hide
 			// = true.
 			var argsList = new List<string>();
-			for (int i = 1; i < ss.Length; i++)
+			for (int i = 1; i < lines.Length; i++)
 			{
-				argsList.Add(ss[i]);
+				argsList.Add(lines[i]);
 			}
 
 			bool hide = false;
@@ -256,12 +256,12 @@ namespace FTPRushDesktop
 
 			if (DesktopOptions.DesktopSettings.LogWindowHeight == 0)
 			{
-				splitter3.Position = Size.Height / 5;
+				_logSplitter.Position = Size.Height / 5;
 			}
 
 			if (DesktopOptions.DesktopSettings.FileViewHeight == 0)
 			{
-				splitter1.Position = Size.Height / 2;
+				_fileTransferSplitter.Position = Size.Height / 2;
 			}
 		}
 
@@ -284,7 +284,7 @@ namespace FTPRushDesktop
 			}
 
 			DesktopOptions.DesktopSettings.LogWindowHeight = _textArea.Height;
-			DesktopOptions.DesktopSettings.FileViewHeight = splitter1.Position;
+			DesktopOptions.DesktopSettings.FileViewHeight = _fileTransferSplitter.Position;
 			DesktopOptions.DesktopSettings.MainFormLocaltion = Location;
 			DesktopOptions.DesktopSettings.MainFormMaximized = (WindowState == WindowState.Maximized);
 			DesktopOptions.DesktopSettings.ShowLogWindow = _textArea.Visible;
@@ -428,20 +428,17 @@ namespace FTPRushDesktop
 		/// </summary>
 		private void OnConnectEvent(object sender, bool connected)
 		{
-			var middleView = (MiddleView)sender;
-			SetTabTextIcon(middleView);
+			SetTabTextIcon((MiddleView)sender);
 		}
 
 		private void OnSwitchModeEvent(object sender, bool isLocal)
 		{
-			var middleView = (MiddleView)sender;
-			SetTabTextIcon(middleView);
+			SetTabTextIcon((MiddleView)sender);
 		}
 
 		private void OnDirChangedEvent(object sender, string dir)
 		{
-			var middleView = (MiddleView)sender;
-			SetTabTextIcon(middleView);
+			SetTabTextIcon((MiddleView)sender);
 		}
 
 		/// <summary>
@@ -590,27 +587,27 @@ namespace FTPRushDesktop
 
 		private void GenerateContent()
 		{
-			// Nesting order: splitter3 has the log on top and splitter1 below it, and splitter1
-			// has the tabs on top and the transfer view below.
+			// Nesting order: _logSplitter has the log on top and _fileTransferSplitter below it, and
+			// _fileTransferSplitter has the tabs on top and the transfer view below.
 			_textArea = new RichTextArea();
 			
-			splitter1 = new Splitter { Orientation = Orientation.Vertical };
+			_fileTransferSplitter = new Splitter { Orientation = Orientation.Vertical };
 			tabControl = new DocumentControl();
 			tabControl.PageClosed += TabControl_PageClosed;
 			tabControl.PageDoubleClicked += TabControl_PageDoubleClicked;
 			tabControl.AddPageClicked += OnNewTabClick;
 			tabControl.TabMenu = CreateTabMenu();
 			tabControl.SelectedIndexChanged += TabControl_SelectedIndexChanged;
-			splitter1.Panel1 = tabControl;
+			_fileTransferSplitter.Panel1 = tabControl;
 			
 			_bottomView = new BottomView();
-			splitter1.Panel2 = _bottomView;
+			_fileTransferSplitter.Panel2 = _bottomView;
 			
-			splitter3 = new Splitter { Orientation = Orientation.Vertical };
-			splitter3.Panel1 = _textArea;
+			_logSplitter = new Splitter { Orientation = Orientation.Vertical };
+			_logSplitter.Panel1 = _textArea;
 			_textArea.ReadOnly = true;
 			SetTextAreaFont();
-			splitter3.Panel2 = splitter1;
+			_logSplitter.Panel2 = _fileTransferSplitter;
 
 			_label_status_server_local.Height = 20;
 			_label_status_local_server.Height = 20;
@@ -631,7 +628,7 @@ namespace FTPRushDesktop
 			// Each status cell is a Drawable with 1 px padding on a dark grey background, wrapping
 			// an inner Drawable, which draws a thin border around the cell. The 5 px left padding
 			// indents the text.
-			var drawableLocalServer = new Drawable
+			var drawableServerLocal = new Drawable
 			{
 				Content = new Drawable()
 				{
@@ -643,7 +640,7 @@ namespace FTPRushDesktop
 				BackgroundColor = Colors.DarkGray,
 			};
 
-			var drawableServerLocal = new Drawable
+			var drawableLocalServer = new Drawable
 			{
 				Content = new Drawable()
 				{
@@ -697,7 +694,7 @@ namespace FTPRushDesktop
 			{
 				Spacing = new Size(2, 2),
 			};
-			statusTableLayout.AddRow(drawableLocalServer, drawableServerLocal, drawableServerServer, drawableServerInfo);
+			statusTableLayout.AddRow(drawableServerLocal, drawableLocalServer, drawableServerServer, drawableServerInfo);
 
 			_siteButton = new Button
 			{
@@ -878,7 +875,7 @@ namespace FTPRushDesktop
 
 				if (ProtocolHelper.GetProtocolFromDescription(_comboBoxProtocol.SelectedKey) == ServerProtocol.FTP)
 				{
-					_portText.Text = _comboFTPEncrypt.SelectedIndex == 1 ? "990" : "21";
+					_portText.Text = _comboFTPEncrypt.SelectedIndex == (int)FTPEnryptMode.Implicit ? "990" : "21";
 				}
 				else if (ProtocolHelper.GetProtocolFromDescription(_comboBoxProtocol.SelectedKey) == ServerProtocol.HTTP)
 				{
@@ -937,20 +934,20 @@ namespace FTPRushDesktop
 					ScaleHeight = true,
 					Cells =
 					{
-						new TableCell(splitter3, false)
+						new TableCell(_logSplitter, false)
 					},
 				});
 			layout.Rows.Add(new TableRow(new TableCell(statusTableLayout, false)));
 			this.Content = layout;
-			this.splitter1.Panel2.Focus();
+			this._fileTransferSplitter.Panel2.Focus();
 			this.Icon = Eto.Drawing.Icon.FromResource("FTPRushDesktop.Images.logo.ico");
 
 			this._textArea.Focus();
 
-			// Panel2 is fixed in both splitters. On resize, the transfer view and the splitter1
+			// Panel2 is fixed in both splitters. On resize, the transfer view and the _fileTransferSplitter
 			// block keep their sizes, and the other panel absorbs the change.
-			splitter1.FixedPanel = SplitterFixedPanel.Panel2;
-			splitter3.FixedPanel = SplitterFixedPanel.Panel2;
+			_fileTransferSplitter.FixedPanel = SplitterFixedPanel.Panel2;
+			_logSplitter.FixedPanel = SplitterFixedPanel.Panel2;
 			_textArea.Visible = DesktopOptions.DesktopSettings.ShowLogWindow;
 			_bottomView.Visible = DesktopOptions.DesktopSettings.ShowTransferWindow;
 			_toolbar.Visible = DesktopOptions.DesktopSettings.ShowToolbar;
@@ -1017,7 +1014,7 @@ namespace FTPRushDesktop
 			else if (serverItem.Protocol == ServerProtocol.HTTP)
 			{
 				// Item 0 means plain HTTP. Any other index turns on HTTPS.
-				serverItem.UseHTTPS = (_comboFTPEncrypt.SelectedIndex == 0 ? 0 : 1) == 1;
+				serverItem.UseHTTPS = _comboFTPEncrypt.SelectedIndex != 0;
 			}
 
 			bool exist = false;
@@ -1194,20 +1191,20 @@ namespace FTPRushDesktop
 
 			if (DesktopOptions.DesktopSettings.LogWindowHeight != 0)
 			{
-				splitter3.Position = DesktopOptions.DesktopSettings.LogWindowHeight;
+				_logSplitter.Position = DesktopOptions.DesktopSettings.LogWindowHeight;
 			}
 
 			// On Mac the file/transfer split is always half the height. The saved value is used
 			// only on other platforms.
 			if (Rush.DeviceOS == DeviceOS.Mac)
 			{
-				splitter1.Position = Size.Height / 2;
+				_fileTransferSplitter.Position = Size.Height / 2;
 			}
 			else
 			{
 				if (DesktopOptions.DesktopSettings.FileViewHeight != 0)
 				{
-					splitter1.Position = DesktopOptions.DesktopSettings.FileViewHeight;
+					_fileTransferSplitter.Position = DesktopOptions.DesktopSettings.FileViewHeight;
 				}
 			}
 
@@ -1388,7 +1385,7 @@ namespace FTPRushDesktop
 
 			if (_textArea.Visible)
 			{
-				splitter3.Position = Height / 4;
+				_logSplitter.Position = Height / 4;
 			}
 			OnSizeChanged(new EventArgs());
 			Height += 1;
@@ -1397,7 +1394,7 @@ namespace FTPRushDesktop
 
 		/// <summary>
 		/// Same pattern for the transfer view. When shown, it splits the space below the log in
-		/// half. Example: height 900 with the log at 200 puts splitter1 at 350.
+		/// half. Example: height 900 with the log at 200 puts _fileTransferSplitter at 350.
 		/// </summary>
 		private void OnTransferViewClick(object sender, EventArgs args)
 		{
@@ -1407,7 +1404,7 @@ namespace FTPRushDesktop
 
 			if (_bottomView.Visible)
 			{
-				splitter1.Position = (Height - splitter3.Position) / 2;
+				_fileTransferSplitter.Position = (Height - _logSplitter.Position) / 2;
 			}
 			OnSizeChanged(new EventArgs());
 			Height += 1;
@@ -1416,8 +1413,8 @@ namespace FTPRushDesktop
 
 		private void OnTerminalClick(object sender, EventArgs args)
 		{
-			var script = new TerminalForm();
-			script.Show();
+			var terminalForm = new TerminalForm();
+			terminalForm.Show();
 		}
 
 		private void OnDocumentClick(object sender, EventArgs args)
@@ -1830,8 +1827,8 @@ namespace FTPRushDesktop
 
 			var importQueueCommand = new Command() { MenuText = Options.Lang[L.Lang_8] };
 			importQueueCommand.Executed += (sender, e) => { _bottomView.GetQueuedFileView().ImportQueue(); };
-			var exportSelectedQueueCommand = new Command() { MenuText = Options.Lang[L.Lang_6], Shortcut = Eto.Forms.Application.Instance.CommonModifier | Keys.I };
-			exportSelectedQueueCommand.Executed += (sender, e) =>
+			var importSitesCommand = new Command() { MenuText = Options.Lang[L.Lang_6], Shortcut = Eto.Forms.Application.Instance.CommonModifier | Keys.I };
+			importSitesCommand.Executed += (sender, e) =>
 			{
 				var fileDialog = new OpenFileDialog();
 				fileDialog.Filters.Add(new FileFilter("JSON files", "json"));
@@ -1884,8 +1881,8 @@ namespace FTPRushDesktop
 			var exportQueueCommand = new Command() { MenuText = Options.Lang[L.Lang_9] };
 			exportQueueCommand.Executed += (sender, e) => _bottomView.GetQueuedFileView().ExportQueue();
 
-			var exportAllQueueCommand = new Command() { MenuText = Options.Lang[L.Lang_7], Shortcut = Eto.Forms.Application.Instance.CommonModifier | Keys.E };
-			exportAllQueueCommand.Executed += (sender, e) =>
+			var exportSitesCommand = new Command() { MenuText = Options.Lang[L.Lang_7], Shortcut = Eto.Forms.Application.Instance.CommonModifier | Keys.E };
+			exportSitesCommand.Executed += (sender, e) =>
 			{
 				var fileDialog = new SaveFileDialog();
 				fileDialog.Filters.Add(new FileFilter("JSON files", "json"));
@@ -1930,9 +1927,9 @@ namespace FTPRushDesktop
 				}
 			};
 
-			var noSaveTimestampCommand = new CheckCommand() { MenuText = Options.Lang[L.Lang_35] };
+			var preserveTimestampsCommand = new CheckCommand() { MenuText = Options.Lang[L.Lang_35] };
 			// Two-way binding keeps the check mark in step with the setting.
-			noSaveTimestampCommand.Bind(c => c.Checked, Options.Setting, t => t.PreserveTimeStamps, DualBindingMode.TwoWay);
+			preserveTimestampsCommand.Bind(c => c.Checked, Options.Setting, t => t.PreserveTimeStamps, DualBindingMode.TwoWay);
 
 			var refreshCommand = new Command() { MenuText = Options.Lang[L.Lang_17], Shortcut = Keys.F5 };
 			refreshCommand.Executed += OnRefreshClick;
@@ -2218,8 +2215,8 @@ namespace FTPRushDesktop
 							siteManagerCommand,
 							newTabCommand,
 							_closeTabCommand,
-							exportSelectedQueueCommand,
-							exportAllQueueCommand,
+							importSitesCommand,
+							exportSitesCommand,
 							exitCommand
 						},
 					},
@@ -2282,7 +2279,7 @@ namespace FTPRushDesktop
 							menu_server_local,
 							menu_local_server,
 							menu_server_server,
-							noSaveTimestampCommand,
+							preserveTimestampsCommand,
 							importQueueCommand,
 							exportQueueCommand
 						},
