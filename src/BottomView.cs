@@ -28,7 +28,7 @@ namespace FTPRushDesktop
         /// Refreshes the tab counts every 100 ms; the timer is never stopped, so it runs for the
         /// life of the view.
         /// </summary>
-        private System.Timers.Timer _Timer = new System.Timers.Timer(100);
+        private System.Timers.Timer _tabCountTimer = new System.Timers.Timer(100);
 
         public BottomView()
         {
@@ -52,8 +52,8 @@ namespace FTPRushDesktop
             SetLanguage();
             SetStyle();
 
-            _Timer.Elapsed += OnTimerEvent;
-            _Timer.Enabled = true;
+            _tabCountTimer.Elapsed += OnTimerEvent;
+            _tabCountTimer.Enabled = true;
         }
 
 

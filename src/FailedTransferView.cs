@@ -112,10 +112,9 @@ namespace FTPRushDesktop
             // Copy the selection into a typed list before removing, so the manager never sees the
             // grid's live selection while its own collection changes underneath it.
             List<TransferItem> list = new List<TransferItem>();
-            foreach (var i in gridview.SelectedItems.ToList())
+            foreach (var item in gridview.SelectedItems.ToList())
             {
-                TransferItem item = i as TransferItem;
-                list.Add(item);
+                list.Add(item as TransferItem);
             }
             TransferManager.Instance().RemoveFailedItemRange(list);
 
@@ -176,10 +175,9 @@ namespace FTPRushDesktop
             menuResetSelected.Click += (sender, e) =>
             {
                 List<TransferItem> list = new List<TransferItem>();
-                foreach (var i in gridview.SelectedItems.ToList())
+                foreach (var item in gridview.SelectedItems.ToList())
                 {
-                    TransferItem item = i as TransferItem;
-                    list.Add(item);
+                    list.Add(item as TransferItem);
                 }
 
                 TransferManager.Instance().ResetFailedItemRange(list);
@@ -248,9 +246,9 @@ namespace FTPRushDesktop
             // Split the panel width evenly over the columns; with a width of 500 and five columns
             // each gets 100, and the integer division drops any remainder.
             int width = this.Width / gridview.Columns.Count();
-            foreach (var i in gridview.Columns)
+            foreach (var column in gridview.Columns)
             {
-                i.Width = width;
+                column.Width = width;
             }
 
 
@@ -262,7 +260,7 @@ namespace FTPRushDesktop
             {
                 // On a right click, a click on an empty area yields no item, so IndexOf returns -1
                 // and the selection is only cleared.
-                TransferItem item = gridview.GetCellAt(args.Location).Item as TransferItem; ;
+                TransferItem item = gridview.GetCellAt(args.Location).Item as TransferItem;
                 var index = gridview.DataStore.ToList().IndexOf(item);
 
                 // Keep an existing multi-row selection when the click lands inside it; otherwise

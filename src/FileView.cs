@@ -63,8 +63,8 @@ namespace FTPRushDesktop
 		#region 控件
 		protected GridView gridview;
         protected ComboBox comboBox;//当前目录显示
-        protected Caption label;//状态栏提示
-		private System.Timers.Timer aTimer;
+        protected Caption statusLabel;//状态栏提示
+		private System.Timers.Timer _renameTimer;
 
 		private Label hostLabel;
 		private ImageView _imageNumber;
@@ -278,9 +278,7 @@ namespace FTPRushDesktop
 					_bookmarkMenu.Items.Add(menuItem);
 				}
 				if (Rush.DeviceOS == DeviceOS.Window) {
-					var drivesMenu = _bookmarkMenu;
-					string[] drives = Environment.GetLogicalDrives();
-					foreach (var drive in drives) {
+					foreach (var drive in Environment.GetLogicalDrives()) {
 						// Drive roots such as "C:\" drop the trailing backslash and are shown as
 						// "C:"; that text is also the path passed to ChangeDir.
 						var menuItem = new ButtonMenuItem { Text = drive.TrimEnd(new[] { '\\' }) };
@@ -299,17 +297,16 @@ namespace FTPRushDesktop
 						menuItem.Click += async (s, e) => {
 							GetLocalViewModel().ChangeDir(menuItem.Text);
 						};
-						drivesMenu.Items.Add(menuItem);
+						_bookmarkMenu.Items.Add(menuItem);
 					}
 				} else {
-					var drivesMenu = _bookmarkMenu;
 					// On non-Windows systems the only root entry is "/".
 					var menuItem = new ButtonMenuItem { Text = "/" };
 					menuItem.Image = ImageManager.ShortCut;
 					menuItem.Click += async (s, e) => {
 						GetLocalViewModel().ChangeDir(menuItem.Text);
 					};
-					drivesMenu.Items.Add(menuItem);
+					_bookmarkMenu.Items.Add(menuItem);
 				}
 
 				// Count is always positive here, since the add and edit items are always added.
@@ -382,18 +379,18 @@ namespace FTPRushDesktop
 		private void SetStatusLabelColor() {
 			if (_isActive) {
 				if (DesktopOptions.DesktopSettings.DarkTheme) {
-					label.Color1 = Eto.Drawing.Color.FromGrayscale(0.4f);
-					label.Color2 = Eto.Drawing.Color.FromGrayscale(0.8f);
-					label.TextColor = Eto.Drawing.Colors.White;
+					statusLabel.Color1 = Eto.Drawing.Color.FromGrayscale(0.4f);
+					statusLabel.Color2 = Eto.Drawing.Color.FromGrayscale(0.8f);
+					statusLabel.TextColor = Eto.Drawing.Colors.White;
 				} else {
-					label.Color1 = Eto.Drawing.SystemColors.Highlight;
-					label.Color2 = Eto.Drawing.Color.FromGrayscale(0.8f);
-					label.TextColor = Eto.Drawing.Colors.White;
+					statusLabel.Color1 = Eto.Drawing.SystemColors.Highlight;
+					statusLabel.Color2 = Eto.Drawing.Color.FromGrayscale(0.8f);
+					statusLabel.TextColor = Eto.Drawing.Colors.White;
 				}
 			} else {
-				label.Color1 = Eto.Drawing.SystemColors.Control;
-				label.Color2 = Eto.Drawing.SystemColors.ControlBackground;
-				label.TextColor = Eto.Drawing.SystemColors.ControlText;
+				statusLabel.Color1 = Eto.Drawing.SystemColors.Control;
+				statusLabel.Color2 = Eto.Drawing.SystemColors.ControlBackground;
+				statusLabel.TextColor = Eto.Drawing.SystemColors.ControlText;
 			}
 		}
 
@@ -659,16 +656,16 @@ namespace FTPRushDesktop
 		/// </summary>
 		public void TransferLocalFile(Uri[] uris) {
 			foreach(Uri u in uris) {
-				var rp = Rush.DirectoryExist(u.LocalPath) ? Rush.DirectoryInfo(u.LocalPath) : Rush.FileInfo(u.LocalPath);
-				if (rp != null) {
+				var fileInfo = Rush.DirectoryExist(u.LocalPath) ? Rush.DirectoryInfo(u.LocalPath) : Rush.FileInfo(u.LocalPath);
+				if (fileInfo != null) {
                     var transferItem = new TransferItem() {
 						SourceServer = Server.Local, 
 						TargetServer = GetViewModel().Server,
                         SourceName = u.LocalPath,
                         TargetName = GetViewModel().CurrentDir + Rush.GetPathLastPart(u.LocalPath),
-						TransferType = rp.Dir? TransferType.MultiUpload: TransferType.Upload,
+						TransferType = fileInfo.Dir? TransferType.MultiUpload: TransferType.Upload,
                         TransferState = TransferState.Wait,
-						Size = rp.Size
+						Size = fileInfo.Size
 					};
 					FTPRushCore.Transfer.TransferManager.Instance().AddItem(transferItem);
 				}
@@ -918,10 +915,10 @@ namespace FTPRushDesktop
 			};
 
 			// Status bar; its colours mark this pane as active or not (see SetStatusLabelColor).
-			label = new Caption ("", 20);
-			label.TextColor = Eto.Drawing.SystemColors.ControlText;
-			label.Color1 = Eto.Drawing.SystemColors.Control;
-			label.Color2 = Eto.Drawing.SystemColors.ControlBackground;
+			statusLabel = new Caption ("", 20);
+			statusLabel.TextColor = Eto.Drawing.SystemColors.ControlText;
+			statusLabel.Color1 = Eto.Drawing.SystemColors.Control;
+			statusLabel.Color2 = Eto.Drawing.SystemColors.ControlBackground;
 
             _connectButton = new Button
             {
@@ -963,7 +960,7 @@ namespace FTPRushDesktop
                 Height = 32,
                 BackgroundColor = Eto.Drawing.Colors.Transparent,
                 Flat = false
-            }; ;
+            };
             _switchButton = new Button
             {
                 ToolTip = Options.Lang[L.SwitchLocal],
@@ -971,37 +968,34 @@ namespace FTPRushDesktop
                 Height = 32,
                 BackgroundColor = Eto.Drawing.Colors.Transparent,
                 Flat = false
-            }; ;
-			_switchButton.Click += (object sender, EventArgs obj) => {
+            };
+			_switchButton.Click += (object sender, EventArgs e) => {
 				Switch();
 			};
-			_connectButton.Click += (object sender, EventArgs obj) => {
+			_connectButton.Click += (object sender, EventArgs e) => {
 				if (Rush.DeviceOS == DeviceOS.Android) {
 					ConnectAndDisconnectLinux();
 				} else {
 					ConnectAndDisconnect();
 				}
 			};
-			_cancelButton.Click += (object sender, EventArgs obj) => {
+			_cancelButton.Click += (object sender, EventArgs e) => {
 				Cancel();
 			};
-			_upButton.Click += (object sender, EventArgs obj) => {
+			_upButton.Click += (object sender, EventArgs e) => {
 				UpDir();
 			};
-			_bookMarkButton.Click += (object sender, EventArgs obj) => {
+			_bookMarkButton.Click += (object sender, EventArgs e) => {
 				BookMark();
 			};
-			_refreshButton.Click += (object sender, EventArgs obj) => {
+			_refreshButton.Click += (object sender, EventArgs e) => {
 				Refresh();
 			};
-			if (_isFirst)
-				_imageNumber = new ImageView();
-			else
-				_imageNumber = new ImageView();
+			_imageNumber = new ImageView();
 
-			var leftlabel = new Label {Width = 5};
-			var leftlabel1 = new Label {Width = 20};
-			var leftlabel2 = new Label {Width = 10};
+			var numberSpacer = new Label {Width = 5};
+			var hostSpacer = new Label {Width = 20};
+			var navigationSpacer = new Label {Width = 10};
 			hostLabel = new Label
 			{
 				Font = new Font(SystemFonts.Default().Family, 15, FontStyle.Bold), 
@@ -1015,15 +1009,15 @@ namespace FTPRushDesktop
 				Padding = new Padding(5, 1, 0, 1),
 				Items = {
 					_imageNumber,
-					leftlabel,
+					numberSpacer,
 					_switchButton,
 					_bookMarkButton,
 					_upButton,
 					_refreshButton,
-					leftlabel2,
+					navigationSpacer,
 					_connectButton,
 					_cancelButton,
-					leftlabel1,
+					hostSpacer,
 					hostLabel
 				}
 			};
@@ -1042,7 +1036,7 @@ namespace FTPRushDesktop
 					new TableRow{Cells = {new TableCell(drawable)}},
 					new TableRow(new TableCell(comboBox)),
                     new TableRow{Cells = {new TableCell(gridview)}, ScaleHeight = true},
-					new TableRow(new TableCell(label)),
+					new TableRow(new TableCell(statusLabel)),
 				}
 			};
 			Content = tableLayout;
@@ -1060,9 +1054,9 @@ namespace FTPRushDesktop
 			// Delay before a click on an already selected name starts a rename. It fires once and
 			// is stopped by a double click, a drag or a new press, so only a slow second click
 			// renames.
-			aTimer = new System.Timers.Timer (500);			
-			aTimer.Elapsed += OnTimedEvent;
-			aTimer.AutoReset = false;
+			_renameTimer = new System.Timers.Timer (500);			
+			_renameTimer.Elapsed += OnRenameTimerElapsed;
+			_renameTimer.AutoReset = false;
 			#endregion
 
 			#region local&remote model绑定事件处理
@@ -1215,7 +1209,7 @@ namespace FTPRushDesktop
 		/// Runs on a timer thread, so StartEdit is marshalled to the UI thread. On Mac this step
 		/// does nothing.
 		/// </summary>
-		private void OnTimedEvent(object source, ElapsedEventArgs e) {
+		private void OnRenameTimerElapsed(object source, ElapsedEventArgs e) {
 			if (Rush.DeviceOS != DeviceOS.Mac){
 				Eto.Forms.Application.Instance.AsyncInvoke(() => {
 					StartEdit();
@@ -1433,8 +1427,7 @@ namespace FTPRushDesktop
 			if (info == null) {
 				return null;
 			}
-			RushFileInfo target = info.Item as RushFileInfo;
-			return target;
+			return info.Item as RushFileInfo;
 		}
 
 		/// <summary>
@@ -1499,7 +1492,7 @@ namespace FTPRushDesktop
 								// Reset so the same press cannot start a second drag, and the
 								// pending rename timer is cancelled.
 								previousLocation = new PointF( -1,  -1);
-								aTimer.Stop();
+								_renameTimer.Stop();
 
 								StartDragDrop();
 								e.Handled = true;
@@ -1517,7 +1510,7 @@ namespace FTPRushDesktop
 		async void Gridview_MouseDown (object sender, MouseEventArgs e) {
 			SetCurrentActive();
 			if (Rush.DeviceOS != DeviceOS.Mac) {
-				aTimer.Stop();
+				_renameTimer.Stop();
 			}
 
 			GridCell cell = gridview.GetCellAt (e.Location);
@@ -1558,11 +1551,11 @@ namespace FTPRushDesktop
 					// rename timer; the event is handled so the grid does not reselect the row.
 					if (Rush.DeviceOS == DeviceOS.Window && gridview.HasFocus && e.Buttons == MouseButtons.Primary) {
 						e.Handled = true;//in win:first selection will not trigger more action 
-						aTimer.Start();
+						_renameTimer.Start();
 					}
 
 					if (Rush.DeviceOS == DeviceOS.Android && e.Buttons == MouseButtons.Primary) {
-						aTimer.Start();
+						_renameTimer.Start();
 					}
 				}
 				previousLocation = e.Location;
@@ -1697,17 +1690,17 @@ namespace FTPRushDesktop
 				MarkUnMark();
 			} else if (e.IsChar) {
 				e.Handled = true;
-				string str = e.KeyChar.ToString();
+				string typedChar = e.KeyChar.ToString();
 				RushFileInfo currentSelectedItem = gridview.SelectedItem as RushFileInfo;
 				var currentSelctedIndex = -1;
-				if (currentSelectedItem != null && currentSelectedItem.Name.StartsWith(str,StringComparison.OrdinalIgnoreCase)) {
+				if (currentSelectedItem != null && currentSelectedItem.Name.StartsWith(typedChar,StringComparison.OrdinalIgnoreCase)) {
 					currentSelctedIndex = GetViewModel().Items.IndexOf(currentSelectedItem);
 				}
 				gridview.UnselectAll();
-				foreach (var temp in GetViewModel().Items) {
-					if (temp.Name.StartsWith (str,StringComparison.OrdinalIgnoreCase) && GetViewModel ().Items.IndexOf (temp) > currentSelctedIndex) {
-						gridview.SelectRow(GetViewModel().Items.IndexOf(temp));
-						gridview.ScrollToRow(GetViewModel().Items.IndexOf(temp));
+				foreach (var item in GetViewModel().Items) {
+					if (item.Name.StartsWith (typedChar,StringComparison.OrdinalIgnoreCase) && GetViewModel ().Items.IndexOf (item) > currentSelctedIndex) {
+						gridview.SelectRow(GetViewModel().Items.IndexOf(item));
+						gridview.ScrollToRow(GetViewModel().Items.IndexOf(item));
 						return;	
 					}
 				}
@@ -1811,7 +1804,7 @@ namespace FTPRushDesktop
 			comboBox.DataStore = GetViewModel().RecentDirs;
 			comboBox.SelectedIndexChanged += ComboBox_SelectedIndexChanged;
 			comboBox.Bind(c => c.SelectedKey, GetViewModel(), viewModel => viewModel.CurrentDir, DualBindingMode.OneWay);
-			label.Bind(c => c.Text, GetViewModel(), viewModel => viewModel.StatusText, DualBindingMode.OneWay);
+			statusLabel.Bind(c => c.Text, GetViewModel(), viewModel => viewModel.StatusText, DualBindingMode.OneWay);
 			if (GetViewModel().IsActioning) {
 				hostLabel.Text = GetViewModel().ActionMsg;
 			}else{
@@ -1837,7 +1830,7 @@ namespace FTPRushDesktop
 			}
 
 			if (Rush.DeviceOS != DeviceOS.Mac) {
-				aTimer.Stop ();
+				_renameTimer.Stop ();
 				args.Handled = true;
 			}
 

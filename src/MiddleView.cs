@@ -32,7 +32,7 @@ namespace FTPRushDesktop
         /// <summary>
         /// 分割线
         /// </summary>
-        private Panel _panel;
+        private Panel _separator;
         #endregion
 
         #region _events
@@ -92,8 +92,8 @@ namespace FTPRushDesktop
             }
 
             // Thin 3-pixel strip above the splitter, drawn as a grey separator line by SetStyle.
-            this._panel = new Panel();
-            this._panel.Height = 3;
+            this._separator = new Panel();
+            this._separator.Height = 3;
 
             TableLayout tableLayout = new TableLayout();
             tableLayout.Rows.Add(
@@ -101,7 +101,7 @@ namespace FTPRushDesktop
             {
                 Cells =
                 {
-                    new TableCell(this._panel, false)
+                    new TableCell(this._separator, false)
                 }
             }
             );
@@ -125,7 +125,7 @@ namespace FTPRushDesktop
         /// </summary>
         public void SetStyle()
         {
-            this._panel.BackgroundColor = Color.FromGrayscale(0.8f, 1);
+            this._separator.BackgroundColor = Color.FromGrayscale(0.8f, 1);
 
             this._firstView.SetStyle();
             this._secondView.SetStyle();

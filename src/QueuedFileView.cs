@@ -158,8 +158,7 @@ namespace FTPRushDesktop
             // store that SelectedItems reads from.
             foreach (var item in gridview.SelectedItems.ToList())
             {
-                var item1 = item as TransferItem;
-                items.Add(item1);
+                items.Add(item as TransferItem);
             }
             TransferManager.Instance().StopAndRemoveItemRange(items);
             // If the lowest removed row is now past the end, as when the tail of the list was
