@@ -25,38 +25,38 @@ namespace FTPRushDesktop
             var link = new LinkButton { Text = "https://www.vendor.example" };
             link.Click += (s, e) => Eto.Forms.Application.Instance.Open("https://www.vendor.example");
 
-            var label1 = new Label { Text = "FTP Rush " + Rush.GetFTPRushVersion() };
-            StackLayout layout1 = new StackLayout { Spacing = 3, Padding = new Padding(10, 0, 0, 10), Items = { label1, link } };
+            var versionLabel = new Label { Text = "FTP Rush " + Rush.GetFTPRushVersion() };
+            StackLayout versionLayout = new StackLayout { Spacing = 3, Padding = new Padding(10, 0, 0, 10), Items = { versionLabel, link } };
 
-            var label2 = new Label { Text = "FluentFTP - Alex Harper\nSSH.Net - Sam Keller\nNewtonsoft.Json - Chris Lane", BackgroundColor = SystemColors.Control, Width = 340 };
-            var drawable1 = new Drawable { Content = label2, BackgroundColor = Colors.DarkGray, Padding = new Padding(1, 1, 1, 1) };
-            StackLayout layout2 = new StackLayout { Spacing = 0, Padding = new Padding(10, 0, 0, 10), Orientation = Orientation.Horizontal, Items = { drawable1 }, VerticalContentAlignment = VerticalAlignment.Center };
+            var librariesLabel = new Label { Text = "FluentFTP - Alex Harper\nSSH.Net - Sam Keller\nNewtonsoft.Json - Chris Lane", BackgroundColor = SystemColors.Control, Width = 340 };
+            var librariesFrame = new Drawable { Content = librariesLabel, BackgroundColor = Colors.DarkGray, Padding = new Padding(1, 1, 1, 1) };
+            StackLayout librariesLayout = new StackLayout { Spacing = 0, Padding = new Padding(10, 0, 0, 10), Orientation = Orientation.Horizontal, Items = { librariesFrame }, VerticalContentAlignment = VerticalAlignment.Center };
 
-            var label3 = new Label { Text = "German - Dana Frost\nDutch - Lee Morgan\nItalian - Pat Rivers and Kim Ellis", BackgroundColor = SystemColors.Control, Width = 340 };
-            var drawable2 = new Drawable { Content = label3, BackgroundColor = Colors.DarkGray, Padding = new Padding(1, 1, 1, 1) };
-            StackLayout layout3 = new StackLayout { Spacing = 0, Padding = new Padding(10, 0, 0, 10), Orientation = Orientation.Horizontal, Items = { drawable2 }, VerticalContentAlignment = VerticalAlignment.Center };
+            var contributorsLabel = new Label { Text = "German - Dana Frost\nDutch - Lee Morgan\nItalian - Pat Rivers and Kim Ellis", BackgroundColor = SystemColors.Control, Width = 340 };
+            var contributorsFrame = new Drawable { Content = contributorsLabel, BackgroundColor = Colors.DarkGray, Padding = new Padding(1, 1, 1, 1) };
+            StackLayout contributorsLayout = new StackLayout { Spacing = 0, Padding = new Padding(10, 0, 0, 10), Orientation = Orientation.Horizontal, Items = { contributorsFrame }, VerticalContentAlignment = VerticalAlignment.Center };
 
             _statisticsArea = new Label { BackgroundColor = SystemColors.Control, Width = 340 };
             // Fills the label once before showing, so the statistics are visible at once rather
             // than blank for the first half second.
             SetStatisticsText();
-            var drawable3 = new Drawable { Content = _statisticsArea, BackgroundColor = Colors.DarkGray, Padding = new Padding(1, 1, 1, 1) };
-            StackLayout layout4 = new StackLayout { Spacing = 0, Padding = new Padding(10, 0, 0, 10), Orientation = Orientation.Horizontal, Items = { drawable3 }, VerticalContentAlignment = VerticalAlignment.Center };
+            var statisticsFrame = new Drawable { Content = _statisticsArea, BackgroundColor = Colors.DarkGray, Padding = new Padding(1, 1, 1, 1) };
+            StackLayout statisticsLayout = new StackLayout { Spacing = 0, Padding = new Padding(10, 0, 0, 10), Orientation = Orientation.Horizontal, Items = { statisticsFrame }, VerticalContentAlignment = VerticalAlignment.Center };
 
 
             DynamicLayout dynamicLayout = new DynamicLayout { Spacing = new Size(0, 5) };
             dynamicLayout.AddRow(new LabelLine(Options.Lang[L.Version]));
-            dynamicLayout.AddRow(layout1);
+            dynamicLayout.AddRow(versionLayout);
             dynamicLayout.AddRow(new LabelLine(Options.Lang[L.OpenSourceLibraries]));
-            dynamicLayout.AddRow(layout2);
+            dynamicLayout.AddRow(librariesLayout);
             dynamicLayout.AddRow(new LabelLine(Options.Lang[L.Contributors]));
-            dynamicLayout.AddRow(layout3);
+            dynamicLayout.AddRow(contributorsLayout);
             dynamicLayout.AddRow(new LabelLine(Options.Lang[L.Statistics]));
-            dynamicLayout.AddRow(layout4);
+            dynamicLayout.AddRow(statisticsLayout);
             dynamicLayout.AddRow();
 
-            var imageView1 = new ImageView { Image = Bitmap.FromResource("FTPRushDesktop.Images.about.png") };
-            var drawable = new Drawable { Content = imageView1, BackgroundColor = Colors.DarkGray, Padding = 1 };
+            var aboutImageView = new ImageView { Image = Bitmap.FromResource("FTPRushDesktop.Images.about.png") };
+            var drawable = new Drawable { Content = aboutImageView, BackgroundColor = Colors.DarkGray, Padding = 1 };
             Button okButton = new Button();
             okButton.Text = Options.Lang[L.OK];
             okButton.Image = ImageManager.Yes;
@@ -88,7 +88,7 @@ namespace FTPRushDesktop
                 content.EndVertical();
             }
 
-            this.Content = content; ;
+            this.Content = content;
 
             // System.Timers.Timer fires on a thread-pool thread every 500 ms; the handler must
             // marshal to the UI thread before touching controls.

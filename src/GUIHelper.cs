@@ -35,14 +35,14 @@ namespace FTPRushDesktop
 		/// </summary>
 		public async void ResetFileList(string dir, FTPRushCore.Models.Server serverItem)
 		{
-			var app = (MainForm)Eto.Forms.Application.Instance.MainForm;
-			await app.ResetFileList(dir, serverItem);
+			var mainForm = (MainForm)Eto.Forms.Application.Instance.MainForm;
+			await mainForm.ResetFileList(dir, serverItem);
 		}
 
 		public async void RefreshFileList(string dir, FTPRushCore.Models.Server serverItem)
 		{
-			var app = (MainForm)Eto.Forms.Application.Instance.MainForm;
-			await app.RefreshFileList(dir, serverItem);
+			var mainForm = (MainForm)Eto.Forms.Application.Instance.MainForm;
+			await mainForm.RefreshFileList(dir, serverItem);
 		}
 
 		/// <summary>
@@ -51,16 +51,16 @@ namespace FTPRushDesktop
 		/// </summary>
 		public string GetNewFileName(string oldname)
 		{
-			var app = (MainForm)Eto.Forms.Application.Instance.MainForm;
+			var mainForm = (MainForm)Eto.Forms.Application.Instance.MainForm;
 			var dlg = new NewNameDialog(oldname);
-			dlg.ShowModal(app);
+			dlg.ShowModal(mainForm);
 			return dlg.NewName;
 		}
 
 		public async Task ConnectServer(FTPRushCore.Models.Server serverItem)
 		{
-			var app = (MainForm)Eto.Forms.Application.Instance.MainForm;
-			await app.ConnectServer(serverItem);
+			var mainForm = (MainForm)Eto.Forms.Application.Instance.MainForm;
+			await mainForm.ConnectServer(serverItem);
 		}
 
 		/// <summary>
@@ -70,9 +70,9 @@ namespace FTPRushDesktop
 		public async Task<FTPRushCore.AskRet> AskFileExistAction(FTPRushCore.Models.TransferFileInfo source, FTPRushCore.Models.TransferFileInfo target)
 		{
 			var ret = new FTPRushCore.AskRet();
-			var app = (MainForm)Eto.Forms.Application.Instance.MainForm;
+			var mainForm = (MainForm)Eto.Forms.Application.Instance.MainForm;
 			var dlg = new AskActionDialog(source, target);
-			await dlg.ShowModalAsync(app);
+			await dlg.ShowModalAsync(mainForm);
 			ret.Always = dlg.AlwaysAction;
 			ret.TaskExist = dlg.ExistAction;
 			return ret;

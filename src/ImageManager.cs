@@ -195,29 +195,29 @@ namespace FTPRushDesktop
         {
 
 
-            String image;
+            String resourceName;
 
             if (info.Size == -1)
             {
-                image = "FTPRushDesktop.Images.shortcut.png";
+                resourceName = "FTPRushDesktop.Images.shortcut.png";
             }
             else if (info.Size == -2)
             {
-                image = "FTPRushDesktop.Images.harddisk.png";
+                resourceName = "FTPRushDesktop.Images.harddisk.png";
             }
             else if (info.Size == -3)
             {
-                image = "FTPRushDesktop.Images.cdrom.png";
+                resourceName = "FTPRushDesktop.Images.cdrom.png";
             }
             else if (info.Size == -5)
             {
-                image = "FTPRushDesktop.Images.netdisk.png";
+                resourceName = "FTPRushDesktop.Images.netdisk.png";
             }
             else
             {
                 if (info.Dir)
                 {
-                    image = "FTPRushDesktop.Images.folder.png";
+                    resourceName = "FTPRushDesktop.Images.folder.png";
                 }
                 else
                 {
@@ -239,25 +239,25 @@ namespace FTPRushDesktop
                         // Builds the resource name from the type, for example "mp4" maps to
                         // "video", which becomes "FTPRushDesktop.Images.video.png". Each type
                         // value in NameDict must therefore match an embedded image name.
-                        image = $"FTPRushDesktop.Images.{NameDict[ext]}.png";
+                        resourceName = $"FTPRushDesktop.Images.{NameDict[ext]}.png";
                     }
                     else
                     {
-                        image = "FTPRushDesktop.Images.defaultfile.png";
+                        resourceName = "FTPRushDesktop.Images.defaultfile.png";
                     }
                 }
             }
 
   
-            if (ImageDict.ContainsKey(image))
+            if (ImageDict.ContainsKey(resourceName))
             {
-                return ImageDict[image];
+                return ImageDict[resourceName];
             }
             else
             {
                 // On a cache miss the icon is loaded once at 24x24 and stored for later calls.
-                Image img = Bitmap.FromResource(image, Assembly.GetExecutingAssembly()).WithSize(24, 24);
-                ImageDict[image] = img;
+                Image img = Bitmap.FromResource(resourceName, Assembly.GetExecutingAssembly()).WithSize(24, 24);
+                ImageDict[resourceName] = img;
                 return img;
             }
         }
@@ -268,7 +268,7 @@ namespace FTPRushDesktop
         /// </summary>
         public static Image GetImage(TransferFileInfo info)
         {
-            String image;
+            String resourceName;
 
 
             //取得后缀
@@ -284,23 +284,23 @@ namespace FTPRushDesktop
             //查字典
             if (NameDict.ContainsKey(ext))
             {
-                image = $"FTPRushDesktop.Images.{NameDict[ext]}.png";
+                resourceName = $"FTPRushDesktop.Images.{NameDict[ext]}.png";
             }
             else
             {
-                image = "FTPRushDesktop.Images.defaultfile.png";
+                resourceName = "FTPRushDesktop.Images.defaultfile.png";
             }
 
 
 
-            if (ImageDict.ContainsKey(image))
+            if (ImageDict.ContainsKey(resourceName))
             {
-                return ImageDict[image];
+                return ImageDict[resourceName];
             }
             else
             {
-                Image img = Bitmap.FromResource(image, Assembly.GetExecutingAssembly()).WithSize(24, 24);
-                ImageDict[image] = img;
+                Image img = Bitmap.FromResource(resourceName, Assembly.GetExecutingAssembly()).WithSize(24, 24);
+                ImageDict[resourceName] = img;
                 return img;
             }
         }

@@ -20,58 +20,58 @@ namespace FTPRushDesktop
             // The "first" and "second" views belong to the middle view of the tab that is active
             // at call time, so the result changes when the user switches tabs.
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            FileView localView =  middleView.GetFirstView();
-            return localView.GetViewModel();
+            FileView firstView = middleView.GetFirstView();
+            return firstView.GetViewModel();
         }
 
         public FileViewModel GetActiveFirstRemoteViewModel()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            FileView localView = middleView.GetFirstView();
-            return localView.GetRemoteViewModel();
+            FileView firstView = middleView.GetFirstView();
+            return firstView.GetRemoteViewModel();
         }
 
         public FileViewModel GetActiveSecondViewModel()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            FileView localView = middleView.GetSecondView();
-            return localView.GetViewModel();
+            FileView secondView = middleView.GetSecondView();
+            return secondView.GetViewModel();
         }
 
         public FileViewModel GetActiveSecondRemoteViewModel()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            FileView localView = middleView.GetSecondView();
-            return localView.GetRemoteViewModel();
+            FileView secondView = middleView.GetSecondView();
+            return secondView.GetRemoteViewModel();
         }
 
         public void FirstSwitchToLocal()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            FileView localView = middleView.GetFirstView();
+            FileView firstView = middleView.GetFirstView();
             // true shows the pane's local file list, and false shows its server list.
-            localView.SetLocalMode(true);
+            firstView.SetLocalMode(true);
         }
 
         public void FirstSwitchToServer()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            FileView localView = middleView.GetFirstView();
-            localView.SetLocalMode(false);
+            FileView firstView = middleView.GetFirstView();
+            firstView.SetLocalMode(false);
         }
 
         public void SecondSwitchToLocal()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            FileView localView = middleView.GetSecondView();
-            localView.SetLocalMode(true);
+            FileView secondView = middleView.GetSecondView();
+            secondView.SetLocalMode(true);
         }
 
         public void SecondSwitchToServer()
         {
             MiddleView middleView = ((MainForm)Application.Instance.MainForm).GetActiveMiddleView();
-            FileView localView = middleView.GetSecondView();
-            localView.SetLocalMode(false);
+            FileView secondView = middleView.GetSecondView();
+            secondView.SetLocalMode(false);
         }
 
         public void ResetQueueState()

@@ -93,7 +93,7 @@ namespace FTPRushDesktop
 
             this.Content = dynamicLayout;
 
-            // Places the dialog at offset 300, 200.
+            // Centres the dialog on its screen as if it were 300x200.
             WindowExtension.SetWindowLocation(this, 300, 200);
         }
 

@@ -48,7 +48,7 @@ namespace FTPRushDesktop
             // 65535 are sent.
             if (len > UInt16.MaxValue)
             {
-                len = (int)UInt16.MaxValue;
+                len = UInt16.MaxValue;
             }
             ioStream.WriteByte((byte)(len / 256));
             ioStream.WriteByte((byte)(len & 255));
@@ -77,12 +77,12 @@ namespace FTPRushDesktop
                     pipeServer.WaitForConnection();
 
                     StreamString ss = new StreamString(pipeServer);
-                    var fileNameStr = ss.ReadString();
+                    var message = ss.ReadString();
                     // The literal "Exit" sent by StopServer ends the loop; any other message is
                     // treated as launch arguments.
-                    if (fileNameStr == "Exit")
+                    if (message == "Exit")
                         break;
-                    MainForm.ProcessArgs(fileNameStr);
+                    MainForm.ProcessArgs(message);
                 }
                 // Catch the IOException that is raised if the pipe is broken
                 // or disconnected.

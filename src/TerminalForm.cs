@@ -263,8 +263,7 @@ namespace FTPRushDesktop
             {
                 using (var stream = new System.IO.StreamReader(filename))
                 {
-                    string text = stream.ReadToEnd();
-                    AddText(text);
+                    AddText(stream.ReadToEnd());
                 }
             }
             catch (Exception ex)
@@ -325,8 +324,7 @@ namespace FTPRushDesktop
                 }
                 input += ");";
                 // Runs without any window, on a new evaluator for each call.
-                Evaluator eval = CreateEval();
-                eval.Run(input);
+                CreateEval().Run(input);
             }
             catch (Exception ex)
             {

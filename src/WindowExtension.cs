@@ -15,12 +15,12 @@ namespace FTPRushDesktop
         {
             // The cast assumes the application's main form is a MainForm; any other main form
             // throws here.
-            MainForm wf = (MainForm)Application.Instance.MainForm;
+            MainForm mainForm = (MainForm)Application.Instance.MainForm;
             if (window.Screen != null)
             {
-                if (wf.Location.X < window.Screen.Bounds.Width)
+                if (mainForm.Location.X < window.Screen.Bounds.Width)
                 {
-                    if (wf.Width + wf.Location.X > 100)
+                    if (mainForm.Width + mainForm.Location.X > 100)
                     {
                         Int32 x = (Int32)(window.Screen.Bounds.X + (window.Screen.Bounds.Width - width) / 2);
                         Int32 y = (Int32)(window.Screen.Bounds.Y + (window.Screen.Bounds.Height - height) / 2);

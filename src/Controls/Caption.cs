@@ -48,17 +48,17 @@ namespace FTPRushDesktop.Controls
                 groupbox.Paint += (s, pe) =>
                 {
                     int width = groupbox.Width;
-                    int height2 = groupbox.Height;
+                    int boxHeight = groupbox.Height;
                     // The gradient runs vertically from the top to the bottom of the inner area,
                     // starting at c1 and ending at c2.
-                    using (LinearGradientBrush brush = new LinearGradientBrush(c1, c2, new PointF(1, 0), new PointF(1, height2)))
+                    using (LinearGradientBrush brush = new LinearGradientBrush(c1, c2, new PointF(1, 0), new PointF(1, boxHeight)))
                     {
-                        pe.Graphics.FillRectangle(brush, 1, 0, width - 2, height2);
+                        pe.Graphics.FillRectangle(brush, 1, 0, width - 2, boxHeight);
                     }
                     // The left and right edge columns are left out of the fill and drawn as lines
                     // in the two end colours.
-                    pe.Graphics.DrawLine(c1, 0, 0, 0, height2);
-                    pe.Graphics.DrawLine(c2, width - 1, 0, width - 1, height2);
+                    pe.Graphics.DrawLine(c1, 0, 0, 0, boxHeight);
+                    pe.Graphics.DrawLine(c2, width - 1, 0, width - 1, boxHeight);
                 };
             }
             groupbox.Padding = new Padding(10, 0, 0, 0);

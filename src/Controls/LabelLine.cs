@@ -11,12 +11,12 @@ namespace FTPRushDesktop.Controls
         public LabelLine(string text)
         {
             Label label = new Label { Text = text };
-            Drawable l = new Drawable { Height = 1, BackgroundColor = Colors.DarkGray };
-            Drawable l2 = new Drawable { Height = 1, BackgroundColor = SystemColors.ControlBackground };
+            Drawable darkLine = new Drawable { Height = 1, BackgroundColor = Colors.DarkGray };
+            Drawable lightLine = new Drawable { Height = 1, BackgroundColor = SystemColors.ControlBackground };
             // A dark one-pixel line over a line in the control background colour, making a
             // two-pixel divider.
-            StackLayout sl2 = new StackLayout { Spacing = 0, Padding = 0, Items = { l, l2 }, VerticalContentAlignment = VerticalAlignment.Center };
-            Content = new StackLayout { Spacing = 1, Orientation = Orientation.Horizontal, VerticalContentAlignment = VerticalAlignment.Center, Items = { label, sl2 } };
+            StackLayout divider = new StackLayout { Spacing = 0, Padding = 0, Items = { darkLine, lightLine }, VerticalContentAlignment = VerticalAlignment.Center };
+            Content = new StackLayout { Spacing = 1, Orientation = Orientation.Horizontal, VerticalContentAlignment = VerticalAlignment.Center, Items = { label, divider } };
         }
     }
 }
