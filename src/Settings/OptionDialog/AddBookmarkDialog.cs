@@ -67,7 +67,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
         /// <param name="bLocal">true 本地电脑, false 服务器</param>
         public AddBookmarkDialog(bool bLocal = true)
         {
-            DynamicLayout otherTabLayout = new DynamicLayout()
+            DynamicLayout layout = new DynamicLayout()
             {
                 DefaultSpacing = new Size(10, 20),
                 Padding = new Padding(20)
@@ -83,7 +83,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             };
             // The folder picker is only added to the layout for local bookmarks, and the chosen
             // directory is normalised with Rush.FormatDir, as on OK.
-            buttonImage.Click += (obj, sender) =>
+            buttonImage.Click += (sender, e) =>
             {
                 SelectFolderDialog selectFolderDialog = new SelectFolderDialog();
                 if (selectFolderDialog.ShowDialog(null) == DialogResult.Ok)
@@ -106,14 +106,14 @@ namespace FTPRushDesktop.Settings.OptionDialog
             }
             pathLayout.EndHorizontal();
 
-            otherTabLayout.AddSeparateRow(new Label()
+            layout.AddSeparateRow(new Label()
             {
                 Text = Options.Lang[L.BookmarkName] + ":",
                 TextAlignment = TextAlignment.Right,
                 VerticalAlignment = VerticalAlignment.Center,
                 Width = 100
             }, _textName);
-            otherTabLayout.AddSeparateRow(new Label()
+            layout.AddSeparateRow(new Label()
             {
                 Text = (bLocal ? Options.Lang[L.LocalPath] : Options.Lang[L.ServerPath]) + ":",
                 TextAlignment = TextAlignment.Right,
@@ -124,8 +124,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
             Button buttonOK = new Button()
             {
                 Text = Options.Lang[L.OK],
-                Height = 32 * 1,
-                Width = 98 * 1,
+                Height = OptionsDialog.BUTTON_HEIGHT,
+                Width = OptionsDialog.BUTTON_WIDTH,
                 Image = ImageManager.Yes,
                 BackgroundColor = Colors.Transparent,
                 Flat = false
@@ -133,8 +133,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
             Button buttonCancel = new Button()
             {
                 Text = Options.Lang[L.Cancel],
-                Height = 32 * 1,
-                Width = 98 * 1,
+                Height = OptionsDialog.BUTTON_HEIGHT,
+                Width = OptionsDialog.BUTTON_WIDTH,
                 Image = ImageManager.No,
                 BackgroundColor = Colors.Transparent,
                 Flat = false
@@ -166,9 +166,9 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 this.Close();
             };
 
-            otherTabLayout.AddSeparateRow(null, buttonOK, buttonCancel, null);
+            layout.AddSeparateRow(null, buttonOK, buttonCancel, null);
 
-            this.Content = otherTabLayout;
+            this.Content = layout;
             this.SetWindowLocation(400, 200);
         }
     }

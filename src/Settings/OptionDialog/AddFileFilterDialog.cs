@@ -160,7 +160,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 Height = OptionsDialog.CONTROL_HEIGHT
             };
 
-            DynamicLayout otherTabLayout = new DynamicLayout()
+            DynamicLayout layout = new DynamicLayout()
             {
                 DefaultSpacing = new Size(10, 20),
                 Padding = new Padding(20)
@@ -193,11 +193,11 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 item.Width = width + 5;
             }
 
-            otherTabLayout.AddSeparateRow(labelName, _textName);
-            otherTabLayout.AddSeparateRow(_checkRegex);
-            otherTabLayout.AddSeparateRow(labelColor, _colorPicker);
+            layout.AddSeparateRow(labelName, _textName);
+            layout.AddSeparateRow(_checkRegex);
+            layout.AddSeparateRow(labelColor, _colorPicker);
 
-            otherTabLayout.AddSeparateRow(new Controls.Line());
+            layout.AddSeparateRow(new Controls.Line());
 
             DynamicLayout layoutLeft = new DynamicLayout()
             {
@@ -228,13 +228,13 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 Width = 200
             };
 
-            otherTabLayout.AddSeparateRow(groupLeft, groupRight);
+            layout.AddSeparateRow(groupLeft, groupRight);
 
             Button buttonOK = new Button()
             {
                 Text = Options.Lang[L.OK],
-                Height = 32 * 1,
-                Width = 98 * 1,
+                Height = OptionsDialog.BUTTON_HEIGHT,
+                Width = OptionsDialog.BUTTON_WIDTH,
                 Image = ImageManager.Yes,
                 BackgroundColor = Colors.Transparent,
                 Flat = false
@@ -242,8 +242,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
             Button buttonCancel = new Button()
             {
                 Text = Options.Lang[L.Cancel],
-                Height = 32 * 1,
-                Width = 98 * 1,
+                Height = OptionsDialog.BUTTON_HEIGHT,
+                Width = OptionsDialog.BUTTON_WIDTH,
                 Image = ImageManager.No,
                 BackgroundColor = Colors.Transparent,
                 Flat = false
@@ -269,9 +269,9 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 ResultOK = false;
                 this.Close();
             };
-            otherTabLayout.AddSeparateRow(null, buttonOK, buttonCancel, null);
+            layout.AddSeparateRow(null, buttonOK, buttonCancel, null);
 
-            this.Content = otherTabLayout;
+            this.Content = layout;
             this.SetWindowLocation(500, 400);
         }
 

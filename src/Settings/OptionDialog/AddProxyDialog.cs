@@ -39,7 +39,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 this.Icon = Icon.FromResource("FTPRushDesktop.Images.add.ico");
             }
 
-            DynamicLayout otherTabLayout = new DynamicLayout()
+            DynamicLayout layout = new DynamicLayout()
             {
                 DefaultSpacing = new Size(10, 10),
                 Padding = new Padding(10, 20)
@@ -140,20 +140,20 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 Height = OptionsDialog.CONTROL_HEIGHT
             };
 
-            otherTabLayout.AddSeparateRow(labelProxyName, textProxyName);
-            otherTabLayout.AddSeparateRow(null);
-            otherTabLayout.AddSeparateRow(new Line());
-            otherTabLayout.AddSeparateRow(null);
+            layout.AddSeparateRow(labelProxyName, textProxyName);
+            layout.AddSeparateRow(null);
+            layout.AddSeparateRow(new Line());
+            layout.AddSeparateRow(null);
 
-            otherTabLayout.AddSeparateRow(label_Type, comboBoxType);
-            otherTabLayout.AddSeparateRow(label_Host, textProxyHost, label_Port, textProxyPort);
-            otherTabLayout.AddSeparateRow(label_User, textProxyUser, label_Pwd, textProxyPass);
+            layout.AddSeparateRow(label_Type, comboBoxType);
+            layout.AddSeparateRow(label_Host, textProxyHost, label_Port, textProxyPort);
+            layout.AddSeparateRow(label_User, textProxyUser, label_Pwd, textProxyPass);
 
             Button buttonOK = new Button()
             {
                 Text = Options.Lang[L.OK],
-                Height = 32 * 1,
-                Width = 98 * 1,
+                Height = OptionsDialog.BUTTON_HEIGHT,
+                Width = OptionsDialog.BUTTON_WIDTH,
                 Image = ImageManager.Yes,
                 BackgroundColor = Colors.Transparent,
                 Flat = false
@@ -161,8 +161,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
             Button buttonCancel = new Button()
             {
                 Text = Options.Lang[L.Cancel],
-                Height = 32 * 1,
-                Width = 98 * 1,
+                Height = OptionsDialog.BUTTON_HEIGHT,
+                Width = OptionsDialog.BUTTON_WIDTH,
                 Image = ImageManager.No,
                 BackgroundColor = Colors.Transparent,
                 Flat = false
@@ -211,10 +211,10 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 ResultOK = false;
                 this.Close();
             };
-            otherTabLayout.AddSeparateRow(null);
-            otherTabLayout.AddSeparateRow(null, buttonOK, buttonCancel, null);
+            layout.AddSeparateRow(null);
+            layout.AddSeparateRow(null, buttonOK, buttonCancel, null);
 
-            this.Content = otherTabLayout;
+            this.Content = layout;
 
             this.SetWindowLocation(WIDTH, 200);
         }

@@ -54,7 +54,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
         public AddSFTPKeyFileDialog()
         {
-            DynamicLayout dySource = new DynamicLayout()
+            DynamicLayout layout = new DynamicLayout()
             {
                 DefaultSpacing = new Size(10, 20),
                 Padding = new Padding(20)
@@ -70,7 +70,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             };
             // The path is only overwritten when the picker returns Ok, so cancelling the picker
             // keeps the previous text.
-            btnOpenFile.Click += (object obj, EventArgs sender) =>
+            btnOpenFile.Click += (object sender, EventArgs e) =>
             {
                 OpenFileDialog openFileDialog = new OpenFileDialog();
                 if (openFileDialog.ShowDialog(null) == DialogResult.Ok)
@@ -81,17 +81,17 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
             // A horizontal spacing of -1 appears to leave the spacing at its default. The zero
             // vertical spacing keeps the text box and browse button on one tight row.
-            DynamicLayout dySource2 = new DynamicLayout()
+            DynamicLayout pathLayout = new DynamicLayout()
             {
                 DefaultSpacing = new Size(-1, 0)
             };
-            dySource2.BeginHorizontal();
+            pathLayout.BeginHorizontal();
             // The text box takes the spare width and the 30-pixel button keeps a fixed size.
-            dySource2.Add(_textPath, true);
-            dySource2.Add(btnOpenFile, false);
-            dySource2.EndHorizontal();
+            pathLayout.Add(_textPath, true);
+            pathLayout.Add(btnOpenFile, false);
+            pathLayout.EndHorizontal();
 
-            dySource.AddSeparateRow
+            layout.AddSeparateRow
                 (
                     new Label()
                     {
@@ -100,10 +100,10 @@ namespace FTPRushDesktop.Settings.OptionDialog
                         VerticalAlignment = VerticalAlignment.Center,
                         Width = 120
                     },
-                    dySource2
+                    pathLayout
                 );
 
-            dySource.AddSeparateRow
+            layout.AddSeparateRow
                 (
                     new Label()
                     {
@@ -118,8 +118,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
             Button btnYes = new Button()
             {
                 Text = FTPRushCore.Settings.Options.Lang[FTPRushCore.Settings.L.btn_ok],
-                Height = 32,
-                Width = 98,
+                Height = OptionsDialog.BUTTON_HEIGHT,
+                Width = OptionsDialog.BUTTON_WIDTH,
                 Image = ImageManager.Yes,
                 BackgroundColor = Colors.Transparent,
                 Flat = false
@@ -128,8 +128,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
             Button btnNo = new Button()
             {
                 Text = FTPRushCore.Settings.Options.Lang[FTPRushCore.Settings.L.btn_cancel],
-                Height = 32,
-                Width = 98,
+                Height = OptionsDialog.BUTTON_HEIGHT,
+                Width = OptionsDialog.BUTTON_WIDTH,
                 Image = ImageManager.No,
                 BackgroundColor = Colors.Transparent,
                 Flat = false
@@ -155,9 +155,9 @@ namespace FTPRushDesktop.Settings.OptionDialog
             };
 
             // The null cells on each side take up the spare width, which centres the two buttons.
-            dySource.AddSeparateRow(null, btnYes, btnNo, null);
+            layout.AddSeparateRow(null, btnYes, btnNo, null);
 
-            Content = dySource;
+            Content = layout;
 
             this.SetWindowLocation(400, 200);
         }

@@ -126,18 +126,18 @@ namespace FTPRushDesktop.Settings.OptionDialog
                     if (addBookmarkDialog.ResultOK && addBookmarkDialog.Name != string.Empty && addBookmarkDialog.Path != string.Empty)
                     {
                         // check if it already has this name
-                        bool addnew = false;
+                        bool exists = false;
                         foreach(var item in _bookMarkList)
                         {
                             if (item.Name == addBookmarkDialog.Name)
                             {
                                 item.Path = addBookmarkDialog.Path;
-                                addnew = true;
+                                exists = true;
                                 break;
                             }
                         }
 
-                        if (!addnew)
+                        if (!exists)
                         {
                             _bookMarkList.Add(new BookMark
                             {
@@ -271,7 +271,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
             itemLayout.AddRow(_gridView);
 
-            DynamicLayout layout = new DynamicLayout
+            return new DynamicLayout
             {
                 Rows =
                 {
@@ -279,8 +279,6 @@ namespace FTPRushDesktop.Settings.OptionDialog
                     new Frame(itemLayout, 500)
                 }
             };
-
-            return layout;
         }
 
         private void _gridView_MouseDoubleClick (object sender, MouseEventArgs e)

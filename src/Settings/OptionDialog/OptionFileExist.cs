@@ -69,7 +69,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
         /// </summary>
         public override Control Generate()
         {
-            DynamicLayout dySource = new DynamicLayout() { Padding = 10, DefaultSpacing = new Size(10, 10) };
+            DynamicLayout layout = new DynamicLayout() { Padding = 10, DefaultSpacing = new Size(10, 10) };
 
             GroupBox groupLocalToServer = new GroupBox()
             {
@@ -133,20 +133,20 @@ namespace FTPRushDesktop.Settings.OptionDialog
             sameDrop_fromlocal.SelectedIndex = (int)Options.Setting.TargetExistRules[(int)TargetPosition.LocalToServer].TargetIsSame;
             largeDrop_fromlocal.SelectedIndex = (int)Options.Setting.TargetExistRules[(int)TargetPosition.LocalToServer].TargetIsLarger;
 
-            DynamicLayout dySource5 = new DynamicLayout()
+            DynamicLayout localToServerLayout = new DynamicLayout()
             {
                 DefaultSpacing = new Size(10, 10)
             };
 
-            dySource5.AddRow(localToserver1, smallDrop_fromlocal);
-            dySource5.AddRow(localToserver2, sameDrop_fromlocal);
-            dySource5.AddRow(localToserver3, largeDrop_fromlocal);
+            localToServerLayout.AddRow(localToserver1, smallDrop_fromlocal);
+            localToServerLayout.AddRow(localToserver2, sameDrop_fromlocal);
+            localToServerLayout.AddRow(localToserver3, largeDrop_fromlocal);
             // The trailing null row takes up leftover height, so the three rows stay together at
             // the top of the group.
-            dySource5.Add(null);
+            localToServerLayout.Add(null);
 
             // 内容为嵌套表格
-            groupLocalToServer.Content = dySource5;
+            groupLocalToServer.Content = localToServerLayout;
 
             GroupBox groupServerToLocal = new GroupBox()
             {
@@ -208,18 +208,18 @@ namespace FTPRushDesktop.Settings.OptionDialog
             sameDrop_tolocal.SelectedIndex = (int)Options.Setting.TargetExistRules[(int)TargetPosition.ServerToLocal].TargetIsSame;
             largeDrop_tolocal.SelectedIndex = (int)Options.Setting.TargetExistRules[(int)TargetPosition.ServerToLocal].TargetIsLarger;
 
-            DynamicLayout dySource6 = new DynamicLayout()
+            DynamicLayout serverToLocalLayout = new DynamicLayout()
             {
                 DefaultSpacing = new Size(10, 10)
             };
 
-            dySource6.AddRow(serverToLocal1, smallDrop_tolocal);
-            dySource6.AddRow(serverToLocal2, sameDrop_tolocal);
-            dySource6.AddRow(serverToLocal3, largeDrop_tolocal);
-            dySource6.Add(null);
+            serverToLocalLayout.AddRow(serverToLocal1, smallDrop_tolocal);
+            serverToLocalLayout.AddRow(serverToLocal2, sameDrop_tolocal);
+            serverToLocalLayout.AddRow(serverToLocal3, largeDrop_tolocal);
+            serverToLocalLayout.Add(null);
 
             // 内容为嵌套表格
-            groupServerToLocal.Content = dySource6;
+            groupServerToLocal.Content = serverToLocalLayout;
 
             GroupBox groupServerToServer = new GroupBox()
             {
@@ -280,48 +280,48 @@ namespace FTPRushDesktop.Settings.OptionDialog
             sameDrop_serverToserver.SelectedIndex = (int)Options.Setting.TargetExistRules[(int)TargetPosition.ServerToServer].TargetIsSame;
             largeDrop_serverToserver.SelectedIndex = (int)Options.Setting.TargetExistRules[(int)TargetPosition.ServerToServer].TargetIsLarger;
 
-            DynamicLayout dySource7 = new DynamicLayout()
+            DynamicLayout serverToServerLayout = new DynamicLayout()
             {
                 DefaultSpacing = new Size(10, 10)
             };
 
-            dySource7.AddRow(serverToServer1, smallDrop_serverToserver);
-            dySource7.AddRow(serverToServer2, sameDrop_serverToserver);
-            dySource7.AddRow(serverToServer3, largeDrop_serverToserver);
-            dySource7.Add(null);
+            serverToServerLayout.AddRow(serverToServer1, smallDrop_serverToserver);
+            serverToServerLayout.AddRow(serverToServer2, sameDrop_serverToserver);
+            serverToServerLayout.AddRow(serverToServer3, largeDrop_serverToserver);
+            serverToServerLayout.Add(null);
 
             // 内容为嵌套表格
-            groupServerToServer.Content = dySource7;
+            groupServerToServer.Content = serverToServerLayout;
 
             // All nine labels are given one shared width so the drop-downs line up in every group,
             // whatever language the text is in.
-            Label[] textCompare = new Label[] { localToserver1, localToserver2, localToserver3, serverToLocal1, serverToLocal2, serverToLocal3, serverToServer1, serverToServer2, serverToServer3 };
+            Label[] labels = new Label[] { localToserver1, localToserver2, localToserver3, serverToLocal1, serverToLocal2, serverToLocal3, serverToServer1, serverToServer2, serverToServer3 };
             int maxTextCompareLabelWidth = 0;
-            foreach (Label text in textCompare)
+            foreach (Label label in labels)
             {
                 // Measures each label in its own font and rounds up to whole pixels. For example,
                 // widths of 37.2 and 41.6 become 38 and 42, so the maximum is 42.
-                maxTextCompareLabelWidth = (Size.Ceiling((text.Font.MeasureString(text.Text)))).Width > maxTextCompareLabelWidth ? (Size.Ceiling((text.Font.MeasureString(text.Text)))).Width : maxTextCompareLabelWidth;
+                maxTextCompareLabelWidth = (Size.Ceiling((label.Font.MeasureString(label.Text)))).Width > maxTextCompareLabelWidth ? (Size.Ceiling((label.Font.MeasureString(label.Text)))).Width : maxTextCompareLabelWidth;
             }
-            foreach (Label text in textCompare)
+            foreach (Label label in labels)
             {
                 // Adds 5 pixels of padding to the widest text, so in the example above every label
                 // ends up 47 pixels wide.
-                text.Width = maxTextCompareLabelWidth + 5;
+                label.Width = maxTextCompareLabelWidth + 5;
             }
 
             // Groups are shown as download, upload, then server to server, which is not the order
             // they are built or saved in. The on-screen order can change without touching Save.
-            dySource.AddRow(groupServerToLocal);
-            dySource.AddRow(groupLocalToServer);
-            dySource.AddRow(groupServerToServer);
+            layout.AddRow(groupServerToLocal);
+            layout.AddRow(groupLocalToServer);
+            layout.AddRow(groupServerToServer);
 
             return new DynamicLayout()
             {
                 Rows =
                 {
                     new Caption(Options.Lang[L.txt_if_target_exist],25),
-                    new Frame( dySource, 500 ),
+                    new Frame( layout, 500 ),
                 }
             };
 

@@ -171,7 +171,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
             var groupbox = new Frame(mainLayout, 500);
 
-            DynamicLayout layout = new DynamicLayout
+            return new DynamicLayout
             {
                 Rows =
                 {
@@ -179,7 +179,6 @@ namespace FTPRushDesktop.Settings.OptionDialog
                     groupbox
                 }
             };
-            return layout;
         }
     }
 }

@@ -166,7 +166,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
             // The chosen path is put into the text box only when the user confirms; cancelling
             // leaves the old name in place.
-            _button.Click += (System.Object obj, EventArgs sender) =>
+            _button.Click += (object sender, EventArgs e) =>
             {
                 using SaveFileDialog saveFileDialog = new SaveFileDialog();
 
@@ -203,7 +203,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
             var groupbox = new Frame(layout, 500);
 
-            DynamicLayout mainLayout = new DynamicLayout
+            return new DynamicLayout
             {
                 Rows =
                 {
@@ -211,7 +211,6 @@ namespace FTPRushDesktop.Settings.OptionDialog
                     groupbox
                 }
             };
-            return mainLayout;
         }
 
         public override string GetText ()

@@ -80,8 +80,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 DefaultSpacing = new Size(10, 10)
             };
 
-            Label label = new Label { Text = Options.Lang[L.LocalAddressNotUseProxy] + ":", VerticalAlignment = VerticalAlignment.Center };
-            Label label2 = new Label { Text = Options.Lang[L.ProxyServer] + ":", VerticalAlignment = VerticalAlignment.Center };
+            Label bypassLabel = new Label { Text = Options.Lang[L.LocalAddressNotUseProxy] + ":", VerticalAlignment = VerticalAlignment.Center };
+            Label proxyLabel = new Label { Text = Options.Lang[L.ProxyServer] + ":", VerticalAlignment = VerticalAlignment.Center };
 
             Button add = new Button {
                 ToolTip = Options.Lang[L.Add],
@@ -166,10 +166,10 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 EditSelectedRow();
             };
 
-            layout.AddSeparateRow(label2, comboxProxy);
+            layout.AddSeparateRow(proxyLabel, comboxProxy);
             layout.BeginVertical(null, new Size(0, 0), null, true);
 
-            layout.AddSeparateRow(label, null, panel);
+            layout.AddSeparateRow(bypassLabel, null, panel);
 
             layout.Add(gridView, null, true);
 

@@ -41,8 +41,8 @@ namespace FTPRushDesktop.Settings.OptionDialog
         /// </summary>
         public override bool Check()
         {
-            int num;
-            if (!int.TryParse(_maxTransfer.Text, out num) || num < 1 || num > 100)
+            int value;
+            if (!int.TryParse(_maxTransfer.Text, out value) || value < 1 || value > 100)
             {
                 MessageBox.Show(OptionsDialog.OptionsWindow, Options.Lang[L.MaxTransferVolume]+" :1-100", Options.Lang[L.Error]);
                 _maxTransfer.Focus();
@@ -51,13 +51,13 @@ namespace FTPRushDesktop.Settings.OptionDialog
             // The default buffer range (100-1000) lies between the minimum buffer range (1-100)
             // and the maximum buffer range (1000-10000). Only 100 and 1000 are shared by two
             // ranges. These ranges keep min <= default <= max without comparing the fields.
-            if (!int.TryParse(_defaultBuffer.Text, out num)||num<100||num>1000)
+            if (!int.TryParse(_defaultBuffer.Text, out value)||value<100||value>1000)
             {
                 MessageBox.Show(OptionsDialog.OptionsWindow,Options.Lang[L.DefaultTransferBuffer] + " :100-1000", Options.Lang[L.Error]);
                 _defaultBuffer.Focus();
                 return false;
             }
-            if (!int.TryParse(_maxBuffer.Text,out num) || num < 1000 || num > 10000)
+            if (!int.TryParse(_maxBuffer.Text,out value) || value < 1000 || value > 10000)
             {
                 MessageBox.Show(OptionsDialog.OptionsWindow, Options.Lang[L.MaxTransferBuffer] + " :1000-10000", Options.Lang[L.Error]);
                 _maxBuffer.Focus();
@@ -65,26 +65,26 @@ namespace FTPRushDesktop.Settings.OptionDialog
             }
             // The minimum buffer is checked after the default and maximum even though it is
             // smaller. This order matches the rows in Generate.
-            if (!int.TryParse(_minBuffer.Text,out num) || num < 1 || num > 100)
+            if (!int.TryParse(_minBuffer.Text,out value) || value < 1 || value > 100)
             {
                 MessageBox.Show(OptionsDialog.OptionsWindow, Options.Lang[L.MinimumTransferBuffer] + " :1-100", Options.Lang[L.Error]);
                 _minBuffer.Focus();
                 return false;
             }
             // All three speed limits accept 0, unlike the buffer and transfer counts.
-            if (!int.TryParse(_serverToLocalSpeedLimit.Text,out num) || num < 0 || num > 1000000)
+            if (!int.TryParse(_serverToLocalSpeedLimit.Text,out value) || value < 0 || value > 1000000)
             {
                 MessageBox.Show(OptionsDialog.OptionsWindow, Options.Lang[L.ServerToLocalSpeedLimit] + " :0-1000000", Options.Lang[L.Error]);
                 _serverToLocalSpeedLimit.Focus();
                 return false;
             }
-            if(!int.TryParse(_localToServerSpeedLimit.Text, out num) || num < 0 || num > 1000000)
+            if(!int.TryParse(_localToServerSpeedLimit.Text, out value) || value < 0 || value > 1000000)
             {
                 MessageBox.Show(OptionsDialog.OptionsWindow, Options.Lang[L.LocalToServerSpeedLimit] + " :0-1000000", Options.Lang[L.Error]);
                 _localToServerSpeedLimit.Focus();
                 return false;
             }
-            if (!int.TryParse(_serverToServerSpeedLimit.Text, out num) || num < 0 || num > 1000000)
+            if (!int.TryParse(_serverToServerSpeedLimit.Text, out value) || value < 0 || value > 1000000)
             {
                 MessageBox.Show(OptionsDialog.OptionsWindow, Options.Lang[L.ServerToServerSpeedLimit] + " :0-1000000", Options.Lang[L.Error]);
                 _serverToServerSpeedLimit.Focus();

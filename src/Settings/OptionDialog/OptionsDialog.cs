@@ -89,7 +89,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 				Icon = Icon.FromResource("FTPRushDesktop.Images.Blue.setting.ico");
 			}
 
-			Splitter splitter1 = new Splitter();
+			Splitter splitter = new Splitter();
 
 			leftview = new TreeGridView();
 
@@ -109,14 +109,14 @@ namespace FTPRushDesktop.Settings.OptionDialog
 			Panel panel = new Panel();
 			panel.Content = leftview;
 			panel.Width = LEFTVIEW_WIDTH;
-			splitter1.Panel1 = panel;
-			splitter1.Panel1MinimumSize = 103;
-			splitter1.Panel2MinimumSize = LEFTVIEW_WIDTH;
+			splitter.Panel1 = panel;
+			splitter.Panel1MinimumSize = 103;
+			splitter.Panel2MinimumSize = LEFTVIEW_WIDTH;
 
 			// Leaving a page is refused when its values fail Check. Restoring the old selection
 			// raises this handler again, but then the selection equals _lastSelectedItem, so it
 			// does not loop.
-			leftview.SelectionChanged += (obj, sender) =>
+			leftview.SelectionChanged += (sender, e) =>
 			{
 				if (_lastSelectedItem != null && leftview.SelectedRow != -1)
 				{
@@ -133,7 +133,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 				var item = leftview.SelectedItem as SectionTreeItem;
 				if (item != null)
 				{
-					splitter1.Panel2 = item.Panel;
+					splitter.Panel2 = item.Panel;
 					_lastSelectedItem = leftview.SelectedItem;
 				}
 			};
@@ -144,7 +144,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 			leftview.SelectedRow = 0;
 
 			// Sets the first panel directly in case the selection handler did not already show it.
-			splitter1.Panel2 = (leftview.SelectedItem as SectionTreeItem).Panel;
+			splitter.Panel2 = (leftview.SelectedItem as SectionTreeItem).Panel;
 
 			Button ok = new Button
 			{
@@ -196,7 +196,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
 			layout.BeginVertical(null, new Size(SPACE, SPACE), null,null);
 
-			layout.Add(splitter1, true);
+			layout.Add(splitter, true);
 
 			layout.EndVertical();
 

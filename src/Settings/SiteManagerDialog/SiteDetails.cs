@@ -100,7 +100,7 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
             }
 
             //窗体长度
-            group = new Panel { Width = 500, Content = tabControl, Padding = new Padding(0, 0, 0, 1) };
+            group = new Panel { Width = SiteManagerDialog.TAB_WIDTH, Content = tabControl, Padding = new Padding(0, 0, 0, 1) };
             return group;
         }
 

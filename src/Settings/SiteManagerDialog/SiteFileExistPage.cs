@@ -154,17 +154,17 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
             {
                 checkBox.Checked = ServerItem.OverwriteGlobalFileExistRules;
 
-                smallDrop_fromlocal.SelectedIndex = (int)ServerItem.TargetExistRules[1].TargetIsSmaller;
-                sameDrop_fromlocal.SelectedIndex = (int)ServerItem.TargetExistRules[1].TargetIsSame;
-                largeDrop_fromlocal.SelectedIndex = (int)ServerItem.TargetExistRules[1].TargetIsLarger;
+                smallDrop_fromlocal.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.LocalToServer].TargetIsSmaller;
+                sameDrop_fromlocal.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.LocalToServer].TargetIsSame;
+                largeDrop_fromlocal.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.LocalToServer].TargetIsLarger;
 
-                smallDrop_tolocal.SelectedIndex = (int)ServerItem.TargetExistRules[0].TargetIsSmaller;
-                sameDrop_tolocal.SelectedIndex = (int)ServerItem.TargetExistRules[0].TargetIsSame;
-                largeDrop_tolocal.SelectedIndex = (int)ServerItem.TargetExistRules[0].TargetIsLarger;
+                smallDrop_tolocal.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.ServerToLocal].TargetIsSmaller;
+                sameDrop_tolocal.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.ServerToLocal].TargetIsSame;
+                largeDrop_tolocal.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.ServerToLocal].TargetIsLarger;
 
-                smallDrop_fromServer.SelectedIndex = (int)ServerItem.TargetExistRules[2].TargetIsSmaller;
-                sameDrop_fromServer.SelectedIndex = (int)ServerItem.TargetExistRules[2].TargetIsSame;
-                largeDrop_fromServer.SelectedIndex = (int)ServerItem.TargetExistRules[2].TargetIsLarger;
+                smallDrop_fromServer.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.ServerToServer].TargetIsSmaller;
+                sameDrop_fromServer.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.ServerToServer].TargetIsSame;
+                largeDrop_fromServer.SelectedIndex = (int)ServerItem.TargetExistRules[(int)TargetPosition.ServerToServer].TargetIsLarger;
             }
 
             groupTransferFromLocal.Enabled = checkBox.Checked.Value;
@@ -180,17 +180,17 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
 
             ServerItem.OverwriteGlobalFileExistRules = checkBox.Checked.Value;
 
-            ServerItem.TargetExistRules[1].TargetIsSmaller = (TargetExist)smallDrop_fromlocal.SelectedIndex;
-            ServerItem.TargetExistRules[1].TargetIsSame = (TargetExist)sameDrop_fromlocal.SelectedIndex;
-            ServerItem.TargetExistRules[1].TargetIsLarger = (TargetExist)largeDrop_fromlocal.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.LocalToServer].TargetIsSmaller = (TargetExist)smallDrop_fromlocal.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.LocalToServer].TargetIsSame = (TargetExist)sameDrop_fromlocal.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.LocalToServer].TargetIsLarger = (TargetExist)largeDrop_fromlocal.SelectedIndex;
 
-            ServerItem.TargetExistRules[0].TargetIsSmaller = (TargetExist)smallDrop_tolocal.SelectedIndex;
-            ServerItem.TargetExistRules[0].TargetIsSame = (TargetExist)sameDrop_tolocal.SelectedIndex;
-            ServerItem.TargetExistRules[0].TargetIsLarger = (TargetExist)largeDrop_tolocal.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.ServerToLocal].TargetIsSmaller = (TargetExist)smallDrop_tolocal.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.ServerToLocal].TargetIsSame = (TargetExist)sameDrop_tolocal.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.ServerToLocal].TargetIsLarger = (TargetExist)largeDrop_tolocal.SelectedIndex;
 
-            ServerItem.TargetExistRules[2].TargetIsSmaller = (TargetExist)smallDrop_fromServer.SelectedIndex;
-            ServerItem.TargetExistRules[2].TargetIsSame = (TargetExist)sameDrop_fromServer.SelectedIndex;
-            ServerItem.TargetExistRules[2].TargetIsLarger = (TargetExist)largeDrop_fromServer.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.ServerToServer].TargetIsSmaller = (TargetExist)smallDrop_fromServer.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.ServerToServer].TargetIsSame = (TargetExist)sameDrop_fromServer.SelectedIndex;
+            ServerItem.TargetExistRules[(int)TargetPosition.ServerToServer].TargetIsLarger = (TargetExist)largeDrop_fromServer.SelectedIndex;
             }
         }
     }

@@ -111,15 +111,15 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
 
             // All labels share one column width so the input boxes line up; e.g. the longest text
             // measuring 87 gives every label width 92.
-            Label[] array = new Label[] { this.labelHost, this.labelPort, this.labelUser, this.labelPass, this.labelProtocol, this.labelFTPEncrypt, this.labelLocalDir, this.labelRemoteDir, this.labelProxy, this.labelNotes };
+            Label[] labels = new Label[] { this.labelHost, this.labelPort, this.labelUser, this.labelPass, this.labelProtocol, this.labelFTPEncrypt, this.labelLocalDir, this.labelRemoteDir, this.labelProxy, this.labelNotes };
             int width = 0;
-            foreach (Label label in array)
+            foreach (Label label in labels)
             {
                 width = (Size.Ceiling(label.Font.MeasureString(label.Text)).Width > width) ? Size.Ceiling(label.Font.MeasureString(label.Text)).Width : width;
             }
-            foreach (Label label2 in array)
+            foreach (Label label in labels)
             {
-                label2.Width = width + 5;
+                label.Width = width + 5;
             }
             // TextInput fires for typing, not for setting Text from code, so the default ports
             // written below do not count as user edits.
@@ -127,9 +127,9 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
             {
                 this._portChanged = true;
             };
-            foreach (string str in ProtocolHelper.GetDescriptions())
+            foreach (string description in ProtocolHelper.GetDescriptions())
             {
-                this.comboBoxProtocol.Items.Add(new ImageListItem { Text = str, Image = ImageManager.GetImage(ProtocolHelper.GetProtocolFromDescription(str)) });
+                this.comboBoxProtocol.Items.Add(new ImageListItem { Text = description, Image = ImageManager.GetImage(ProtocolHelper.GetProtocolFromDescription(description)) });
             }
 
             // Sets the initial selection before the change handler is attached, so loading does
@@ -155,9 +155,8 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
                     {
                         if (!_portChanged)
                         {
-                            // Index 1 is implicit FTPS, which uses 990; none and explicit FTPS
-                            // both stay on 21.
-                            this.textboxPort.Text = this.comboFTPEncrypt.SelectedIndex == 1 ? "990" : "21";
+                            // Implicit FTPS uses 990; none and explicit FTPS both stay on 21.
+                            this.textboxPort.Text = this.comboFTPEncrypt.SelectedIndex == (int)FTPEnryptMode.Implicit ? "990" : "21";
                         }
                     }
                     else if (ProtocolHelper.GetProtocolFromDescription(this.comboBoxProtocol.SelectedKey) == ServerProtocol.WebDAV)
@@ -171,7 +170,7 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
                     }
                 }
             };
-            this.buttonBrowse.Click += delegate(object obj, EventArgs sender)
+            this.buttonBrowse.Click += delegate(object sender, EventArgs e)
             {
                 SelectFolderDialog dialog = new SelectFolderDialog();
                 if (dialog.ShowDialog(SiteManagerDialog.SiteManagerWindow) == DialogResult.Ok)
@@ -380,9 +379,9 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
         /// </summary>
         public bool Check()
         {
-            bool flag = int.TryParse(this.textboxPort.Text, out int port);
+            bool isNumber = int.TryParse(this.textboxPort.Text, out int port);
             // Valid ports are 1 to 65535 (0xffff); empty or non-numeric text also fails here.
-            if (this.textboxPort.Visible && (!flag || port < 1 || port > 0xffff))
+            if (this.textboxPort.Visible && (!isNumber || port < 1 || port > 0xffff))
             {
                 MessageBox.Show(SiteManagerDialog.SiteManagerWindow, FTPRushCore.Settings.Options.Lang[L.PORT] + " :1-65535", FTPRushCore.Settings.Options.Lang[L.MESSAGE_ERROR]);
                 this.textboxPort.Focus();

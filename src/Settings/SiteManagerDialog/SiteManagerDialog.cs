@@ -363,7 +363,7 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
 
             };
 
-            Button connectbutton = new Button
+            Button saveButton = new Button
             {
                 Text = Options.Lang[L.Button_ConnectAndSave],
                 Image = ImageManager.Yes,
@@ -374,7 +374,7 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
             };
             // Saves the same way as Connect but leaves ServerItemConnect as it is, and refreshes
             // the main form's options instead.
-            connectbutton.Click += (b, e) =>
+            saveButton.Click += (b, e) =>
             {
                 if (leftview.SelectedRow != -1)
                     if (!CheckServer(leftview.SelectedItem))
@@ -426,7 +426,7 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
             mainLayout.BeginHorizontal();
             mainLayout.Add(null, true);
             mainLayout.Add(buttonConnect, false, false);
-            mainLayout.Add(connectbutton, false, false);
+            mainLayout.Add(saveButton, false, false);
             mainLayout.Add(cancelbutton, false, false);
             mainLayout.EndHorizontal();
 
@@ -434,7 +434,7 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog
 
             Content = mainLayout;
 
-            this.leftview.SelectionChanged += (obj, sender) =>
+            this.leftview.SelectionChanged += (sender, e) =>
              {
                  SetSelectedPanel();
              };

@@ -136,9 +136,9 @@ namespace FTPRushDesktop.Settings.SiteManagerDialog {
             foreach (ITreeGridItem item in Children) {
                 // A fresh SiteItem is built per child, so the target receives a rebuilt tree in
                 // the current visual order rather than the old child objects.
-                SiteItem tmpSiteItems = new SiteItem();
-                (item as SiteTreeItem).Save(tmpSiteItems);
-                siteItem.Children.Add(tmpSiteItems);
+                SiteItem childSiteItem = new SiteItem();
+                (item as SiteTreeItem).Save(childSiteItem);
+                siteItem.Children.Add(childSiteItem);
             }
         }
 
