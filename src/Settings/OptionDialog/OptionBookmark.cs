@@ -276,7 +276,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 Rows =
                 {
                     new Caption(SettingOptions.Lang[L.OPTIONS_SETTING_BOOKMARK],25),
-                    new Frame(itemLayout, 500)
+                    new Frame(itemLayout, OptionsDialog.RIGHT_WIDTH)
                 }
             };
         }

@@ -144,7 +144,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 			{
 				Rows = {
 					new Caption("FTP " + Options.Lang[L.Setting], 25),
-					new Frame(dl, 500)
+					new Frame(dl, OptionsDialog.RIGHT_WIDTH)
 				}
 			};
 		}

@@ -321,7 +321,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 Rows =
                 {
                     new Caption(Options.Lang[L.txt_if_target_exist],25),
-                    new Frame( layout, 500 ),
+                    new Frame( layout, OptionsDialog.RIGHT_WIDTH ),
                 }
             };
 

@@ -180,7 +180,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 			{
 				Rows = {
 					new Caption(Options.Lang[L.FileFilter], 25),
-					new Frame(dl, 500)
+					new Frame(dl, OptionsDialog.RIGHT_WIDTH)
 				}
 			};
 		}

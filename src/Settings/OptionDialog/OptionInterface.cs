@@ -169,7 +169,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             // natural size.
             mainLayout.Add(null, yscale: true);
 
-            var groupbox = new Frame(mainLayout, 500);
+            var groupbox = new Frame(mainLayout, OptionsDialog.RIGHT_WIDTH);
 
             return new DynamicLayout
             {

@@ -201,7 +201,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
             // settings before any toggle happens.
             SetControl();
 
-            var groupbox = new Frame(layout, 500);
+            var groupbox = new Frame(layout, OptionsDialog.RIGHT_WIDTH);
 
             return new DynamicLayout
             {

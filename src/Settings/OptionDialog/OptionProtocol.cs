@@ -98,7 +98,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
                         new Caption(Options.Lang[L.Protocol],25),
 
-                        new Frame(layout,500),
+                        new Frame(layout, OptionsDialog.RIGHT_WIDTH),
                     }
             };
         }

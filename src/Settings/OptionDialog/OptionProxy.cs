@@ -185,7 +185,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
                 Rows =
                 {
                     new Caption(Options.Lang[L.ProxySettings], 25),
-                    new Frame(layout,500)
+                    new Frame(layout, OptionsDialog.RIGHT_WIDTH)
                 }
             };
         }

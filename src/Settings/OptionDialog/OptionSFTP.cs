@@ -161,7 +161,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
                         new Caption("SFTP "+Options.Lang[L.Protocol],25),
 
-                        new Frame(layout,500),
+                        new Frame(layout, OptionsDialog.RIGHT_WIDTH),
                     }
             };
         }
