@@ -38,7 +38,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
         public override Image GetImage()
         {
-            return Bitmap.FromResource("FTPRushDesktop.Images.connect.png").WithSize(16, 16); ;
+            return Bitmap.FromResource("FTPRushDesktop.Images.connect.png").WithSize(16, 16);
         }
         #endregion
         #region Ganarate Layout

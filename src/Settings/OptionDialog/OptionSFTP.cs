@@ -45,7 +45,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
 
         public override Image GetImage()
         {
-            return Bitmap.FromResource("FTPRushDesktop.Images.sftp.png").WithSize(16, 16); ;
+            return Bitmap.FromResource("FTPRushDesktop.Images.sftp.png").WithSize(16, 16);
         }
         #endregion
         #region Ganarate Layout

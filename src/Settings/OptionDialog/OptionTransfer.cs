@@ -98,7 +98,7 @@ namespace FTPRushDesktop.Settings.OptionDialog
         }
         public override Eto.Drawing.Image GetImage()
         {
-            return Eto.Drawing.Bitmap.FromResource("FTPRushDesktop.Images.transfer.png").WithSize(16, 16); ;
+            return Eto.Drawing.Bitmap.FromResource("FTPRushDesktop.Images.transfer.png").WithSize(16, 16);
         }
         #endregion
         #region Ganarate Layout
